@@ -157,7 +157,7 @@ namespace iRunner
 							iClientLabel.Text ="IPERF Stop WatchDog";
 							iClientLabel.Update();
 						});
-						this.iperf_ready_c = false;
+						iperf_ready_c = false;
 						this.iperf_ready_s = false;
 
 					}
@@ -223,7 +223,7 @@ namespace iRunner
 									// qualify.
 									if ((F2-F1) >= Fd)
 									{
-										this.iperf_ready_c = false;
+										iperf_ready_c = false;
 										 this.Invoke((MethodInvoker)delegate	{
 											timer1.Stop();
 							
@@ -360,13 +360,13 @@ namespace iRunner
 
 			if ((this.fader_azm) && (this.fader_calibration_script != "") && (this.fader_profile != ""))
 			{
-				this.calibrationScriptEnded = false;
-				this.clientCalibrationLog 	= new System.IO.StreamWriter(tcFolder+@"Client_Cal.txt");
-				this.serverCalibrationLog	= new System.IO.StreamWriter(tcFolder+@"Server_Cal.txt");
+				calibrationScriptEnded = false;
+				clientCalibrationLog 	= new System.IO.StreamWriter(tcFolder+@"Client_Cal.txt");
+				serverCalibrationLog	= new System.IO.StreamWriter(tcFolder+@"Server_Cal.txt");
 			}
 			else
 				{
-				this.calibrationScriptEnded = true;
+				calibrationScriptEnded = true;
 				this.monitor.textMon1.Paste(CRLF+"CALIBRATION NOT REQUIRED");
 			}
 
@@ -926,7 +926,7 @@ namespace iRunner
 								this.Invoke((MethodInvoker)delegate		{
 									textBox5.Paste(CRLF+"EXCEPTION: Telnet Sync Error: get_plugin_UE_IP()");
 								} );
-							this.uepl_Ready=false;
+							uepl_Ready=false;
                             this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"GET_PLUGIN_UE_IP THREAD EXIT ");} );
                             atten_script_ended = true;
 							return;
@@ -947,7 +947,7 @@ namespace iRunner
 						this.Invoke((MethodInvoker)delegate		{
 						textBox5.Paste(CRLF+"NO UE IP FOUND");
 						} );
-						this.uepl_Ready=false;
+						uepl_Ready=false;
                             this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"GET_PLUGIN_UE_IP THREAD EXIT ");} );
                             atten_script_ended = true;
 							return;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Collections;
-using WPFCommandLine;
 
 namespace iRunner
 {   
