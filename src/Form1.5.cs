@@ -516,7 +516,9 @@ namespace iRunner
         {
             data_iperf_log = false;
             atten_jfw = false;
+            afx_att_afx = false;
             fader_azm = false;
+            ue_control = false;
             tput_append_string = "";
             fader_calibration_script = "";
             fader_profile = "";
@@ -776,8 +778,7 @@ namespace iRunner
 
                         //ue_control - UI Mode UE Control
                         result = Regex.Match(testLine, @"ue_control=(\S+)");
-                        // Nothing in the shown code clears ue_control, so once one test case
-                        // enables it, it stays enabled for later ones.
+                        // Set only here; cleanSweep clears it between test cases.
                         if (result.Success && result.Groups[1].Value == "yes") ue_control = true;
 
                         result = Regex.Match(testLine, @"ue_control_host=(\S+)");
@@ -790,12 +791,12 @@ namespace iRunner
                         result = Regex.Match(testLine, @"ue_control_port=(\S+)");
                         if (result.Success) ue_control_port = result.Groups[1].Value;
 
-                        // Only counts the plugin sessions; their settings are read later by
-                        // readParseTestCasePlugins. plug_session_on stays false here.
+                        // Counts the plugin sessions and turns the plug-in sessions on; their
+                        // settings are read later by readParseTestCasePlugins.
                         result = Regex.Match(testLine, @"plug_data_session=");
                         if (result.Success)
                         {
-                            plug_session_on = false;
+                            plug_session_on = true;
                             plugSessionCounter++;
                         }
 

@@ -206,7 +206,7 @@ namespace iRunner
                         while ((inputStr = infolog.ReadLine()) != null)
                         {
                             if (data_multistream == "yes")
-                                m = Regex.Match(inputStr, "SUM.*\\s+(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
+                                m = Regex.Match(inputStr, "SUM.*?(\\d+\\.\\d+-\\s?\\d+\\.\\d+).*?(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
                             else
                                 m = Regex.Match(inputStr, "(\\d+\\.\\d+-\\s?\\d+\\.\\d+).*?(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
 
@@ -219,8 +219,7 @@ namespace iRunner
                             {
                                 // Group 1 is the interval text, for example "1.0- 2.0", so an
                                 // interval repeated at the same attenuation is summed only once.
-                                // In multistream mode group 1 is the rate, so identical rates are
-                                // dropped and group 3 does not exist, so nothing can match.
+                                // The multistream ("SUM") pattern captures the same three groups.
                                 if (!range.Contains(m.Groups[1].Value))
                                 {
                                     range.Push(m.Groups[1].Value);
@@ -322,7 +321,7 @@ namespace iRunner
                         while ((inputStr = infolog.ReadLine()) != null)
                         {
                             if (data_multistream == "yes")
-                                m = Regex.Match(inputStr, "SUM.*\\s+(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
+                                m = Regex.Match(inputStr, "SUM.*?(\\d+\\.\\d+-\\s?\\d+\\.\\d+).*?(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
                             else
                                 m = Regex.Match(inputStr, "(\\d+\\.\\d+-\\s?\\d+\\.\\d+).*?(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
 
@@ -438,7 +437,7 @@ namespace iRunner
             {
                 if (data_multistream)
                 {
-                    m = Regex.Match(inputStr, "SUM.*\\s+(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
+                    m = Regex.Match(inputStr, "SUM.*?(\\d+\\.\\d+-\\s?\\d+\\.\\d+).*?(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
                 }
                 else
                 {
@@ -505,7 +504,7 @@ namespace iRunner
             {
                 if (data_multistream)
                 {
-                    m = Regex.Match(inputStr, "SUM.*\\s+(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
+                    m = Regex.Match(inputStr, "SUM.*?(\\d+\\.\\d+-\\s?\\d+\\.\\d+).*?(\\d+\\.?\\d+)\\s+Mbits.?sec.*Set:(-?\\d+\\.?\\d?)");
                 }
                 else
                 {
@@ -740,8 +739,8 @@ namespace iRunner
                 return false;
             }
 
-            // For downlink the UE endpoint IP is fetched over this session. Plug-in sessions on
-            // the same client host that have no IP yet inherit it.
+            // For downlink the UE endpoint IP is fetched over this session. Plug-in sessions whose
+            // UE host is this server host (the main UE host) and that have no IP yet inherit it.
             if (data_direction == "dl")
             {
                 this.Invoke(new MethodInvoker(delegate
@@ -755,7 +754,7 @@ namespace iRunner
                     {
                         for (int i = 0; i < plugSessionCounter; i++)
                         {
-                            if (plug_session_ue_host_ip_list[i] == data_client_host && plug_session_ue_ip_list[i] == "")
+                            if (plug_session_ue_host_ip_list[i] == data_server_host && plug_session_ue_ip_list[i] == "")
                                 plug_session_ue_ip_list[i] = data_ue_endpoint_ip;
                         }
                     }
@@ -766,7 +765,7 @@ namespace iRunner
                     {
                         for (int i = 0; i < plugSessionCounter; i++)
                         {
-                            if (plug_session_ue_host_ip_list[i] == data_client_host && plug_session_ue_ip_list[i] == "")
+                            if (plug_session_ue_host_ip_list[i] == data_server_host && plug_session_ue_ip_list[i] == "")
                                 plug_session_ue_ip_list[i] = data_ue_endpoint_ip;
                         }
                     }

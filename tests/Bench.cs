@@ -129,7 +129,7 @@ namespace iRunner.Tests
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
             Directory.SetCurrentDirectory(Repo);
-            try { Directory.Delete(Root, true); } catch { }
+            if (Environment.GetEnvironmentVariable("KEEP") == null) try { Directory.Delete(Root, true); } catch { }
         }
     }
 }
