@@ -142,6 +142,8 @@ namespace iRunner
                 // It stops once the client clears the flag, which keeps each pcap aligned to one
                 // traffic run.
                 while (iperf_ready_c==false &&  !atten_script_ended) { Thread.Sleep(10);}
+                // No capture once the run has ended: it would overwrite the last step's pcap.
+                if (atten_script_ended) break;
 
                 // The file name is quoted because the test case title may contain spaces. Example:
                 // "TC1-Title.30dB.pcap".

@@ -207,6 +207,9 @@ namespace iRunner
 					{
 						Thread.Sleep(10);
 					}
+					// No control line once the run has ended: it would start a capture over the
+					// last step's trace.
+					if (atten_script_ended) break;
 					if (!this.IsDisposed) 	this.Invoke((MethodInvoker)delegate
 					{
 						WinWSTextBox.Paste(CRLF + "UE Logging WAITTING......");
@@ -684,9 +687,9 @@ namespace iRunner
 				}
 				else if (afx_att_afx)
 				{
-					start = Convert.ToDouble(atten_start);
-					stop = Convert.ToDouble(atten_stop);
-					step = Convert.ToDouble(atten_step);
+					start = Convert.ToDouble(afx_att_start);
+					stop = Convert.ToDouble(afx_att_stop);
+					step = Convert.ToDouble(afx_att_step);
 				}
 				else if (fader_azm)
 				{
@@ -807,9 +810,9 @@ namespace iRunner
 				if (component.Success)
 				{
 					fader_start = startBox.Text;
-					// Both the fader and the attenuator fields are updated, so the label block
-					// below is correct whichever device is active.
-					atten_start = startBox.Text;
+					// The fader, attenuator and AFX fields are all updated, so the sweep and the
+					// label block below are correct whichever device is active.
+					atten_start = afx_att_start = startBox.Text;
 				}
 				else startBox.Text = "err";
 
@@ -817,7 +820,7 @@ namespace iRunner
 				if (component.Success)
 				{
 					fader_stop = stopBox.Text;
-					atten_stop = stopBox.Text;
+					atten_stop = afx_att_stop = stopBox.Text;
 				}
 				else stopBox.Text = "err";
 
@@ -825,7 +828,7 @@ namespace iRunner
 				if (component.Success)
 				{
 					fader_step = stepBox.Text;
-					atten_step = stepBox.Text;
+					atten_step = afx_att_step = stepBox.Text;
 				}
 				else stepBox.Text = "err";
 			}

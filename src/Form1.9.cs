@@ -123,6 +123,8 @@ namespace iRunner
                     // the delay between the rising edge and the capture start short.
                     while (!iperf_ready_c && !atten_script_ended)
                         Thread.Sleep(10);
+                    // No trace once the run has ended: it would overwrite the last step's trace.
+                    if (atten_script_ended) break;
           
                     if (!this.IsDisposed)
                         this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Logging request detected " + (DateTime.Now.ToString("dd_MM_yyyy HH:mm:ss")) + CRLF); }));

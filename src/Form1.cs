@@ -688,7 +688,9 @@ namespace iRunner
                         case "Win_TTI":
                             logType = "TTI_LOG_PATH|";
                             break;
+                        // Run() starts the eNB logging thread for type "Win_SCFC".
                         case "Win_ENB":
+                        case "Win_SCFC":
                             logType = "ENB_LOG_PATH|";
                             break;
                     }
