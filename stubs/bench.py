@@ -35,6 +35,11 @@ from common import check_address, log  # noqa: E402
 KINDS = {
     "winhost": "host",
     "linhost": "host",
+    "licence": "licence",
+    "jfw": "atten",
+    "afx": "atten",
+    "nps": "nps",
+    "ftp": "ftp",
 }
 
 
