@@ -175,6 +175,10 @@ namespace iRunner
                         WinAZMTextBox.Paste(CRLF + "STOP FADER CALIBRATION ");
 
                     });
+                    // The server pane logs its lines with the current step, so the first step
+                    // waits until the server has left calibration and started its iperf server.
+                    while (!iperf_ready_s && !atten_script_ended)
+                        Thread.Sleep(500);
                 }
             }
             
@@ -386,6 +390,8 @@ namespace iRunner
                 {
                     Thread.Sleep(10);
                 }
+                // The run ended between steps: the last step's modem is already stopped.
+                if (!iperf_ready_c) break;
 
                 Invoke((MethodInvoker)delegate
                 {

@@ -125,7 +125,7 @@ namespace iRunner
 
             // The port list is comma separated. Empty items are dropped and the rest are
             // upper-cased and trimmed, so " 1, 2,,3" becomes ["1","2","3"].
-            string[] atten_ports_arr = atten_ports_list.ToUpper().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries); ;
+            string[] atten_ports_arr = afx_att_ports_list.ToUpper().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries); ;
             for (int i = 0; i < atten_ports_arr.Length; i++)
             {
                 atten_ports_arr[i] = atten_ports_arr[i].Trim();
@@ -218,11 +218,11 @@ namespace iRunner
                     for (int m = 0; m < atten_ports_arr.Length; m++)
                         if (atten_ports_arr[m].Trim() == ll) used = true;
 
-                    // Unused ports are parked at atten_max only when that value parses as a UInt16
+                    // Unused ports are parked at afx_att_max only when that value parses as a UInt16
                     // below 1000.
-                    if (!used&&Convert.ToUInt16(atten_max)<1000)
+                    if (!used&&Convert.ToUInt16(afx_att_max)<1000)
                     {
-                        setAttenInit_afx(l, atten_max, tn);
+                        setAttenInit_afx(l, afx_att_max, tn);
                         Thread.Sleep(50);
                     }
                 }
