@@ -224,6 +224,8 @@ namespace iRunner
 									if ((F2-F1) >= Fd)
 									{
 										iperf_ready_c = false;
+										// The next step waits for the server to restart, as after the watchdog.
+										iperf_ready_s = false;
 										 this.Invoke((MethodInvoker)delegate	{
 											timer1.Stop();
 							

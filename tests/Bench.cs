@@ -127,6 +127,13 @@ namespace iRunner.Tests
 
         public void Dispose()
         {
+            // A test that failed mid-run ends the run first, so no worker thread calls into a
+            // disposed form.
+            if (Form != null && !Get<Button>("rightArr").Enabled)
+            {
+                Form1.atten_script_ended = true;
+                Pump(() => Get<Button>("rightArr").Enabled, 60);
+            }
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
             Directory.SetCurrentDirectory(Repo);
             if (Environment.GetEnvironmentVariable("KEEP") == null) try { Directory.Delete(Root, true); } catch { }
