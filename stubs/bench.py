@@ -79,6 +79,10 @@ def run(conf, root, ready_fd=None):
     running = []
     pidfile = root / "bench.pid"
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
+    # A shell that starts the bench in the background ignores SIGINT and SIGQUIT, and the hosts'
+    # commands would inherit that: Ctrl-C must reach them.
+    signal.signal(signal.SIGINT, signal.default_int_handler)
+    signal.signal(signal.SIGQUIT, signal.SIG_DFL)
     try:
         for dev in read_conf(conf, root):
             dev.work.mkdir(parents=True, exist_ok=True)
