@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -120,6 +121,12 @@ namespace iRunner.Tests
             get { return Directory.GetDirectories(Path.Combine(Root, "IPR_LOGS")).OrderBy(d => Directory.GetCreationTime(d)).Last(); }
         }
 
+        /// <summary>How often part stands in text.</summary>
+        public static int Count(string text, string part)
+        {
+            return Regex.Matches(text, Regex.Escape(part)).Count;
+        }
+
         public string Read(string file)
         {
             return File.ReadAllText(Path.Combine(CaseFolder, file));
@@ -136,7 +143,7 @@ namespace iRunner.Tests
             }
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
             Directory.SetCurrentDirectory(Repo);
-            if (Environment.GetEnvironmentVariable("KEEP") == null) try { Directory.Delete(Root, true); } catch { }
+            try { Directory.Delete(Root, true); } catch { }
         }
     }
 }

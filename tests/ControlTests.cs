@@ -37,10 +37,6 @@ namespace iRunner.Tests
             return Regex.Matches(b.Monitor.textMon1.Text, @"(?m)^iperf -c [^\r\n]*").Cast<Match>().Select(m => m.Value).ToArray();
         }
 
-        static int Count(string text, string what)
-        {
-            return Regex.Matches(text, Regex.Escape(what)).Count;
-        }
 
         /// <summary>
         /// The rates of the server's lines the program shows before it stops the server for the
@@ -82,7 +78,7 @@ namespace iRunner.Tests
                 Assert.True(b.Get<Button>("rightArr").Enabled && run.Text == "Run" && run.Enabled, "the program did not return to Run" + Why(b));
                 Assert.Equal(new[] { "Stop", "ok" }, b.Statuses);
                 Assert.Single(Directory.GetDirectories(Path.Combine(b.Root, "IPR_LOGS")));
-                Assert.Equal(1, Count(b.Monitor.textMon1.Text, "RF Ready"));
+                Assert.Equal(1, Bench.Count(b.Monitor.textMon1.Text, "RF Ready"));
                 Assert.Contains("CLIENT THREAD EXIT", b.Monitor.textMon1.Text);
                 Assert.Contains("SERVER THREAD EXIT", b.Monitor.textMon2.Text);
             }
@@ -107,8 +103,8 @@ namespace iRunner.Tests
                 Assert.True(second(), "the run did not reach its second step" + Why(b));
                 // Time for a step of 4 seconds to start and end, were it not held.
                 Bench.Pump(() => false, 8);
-                int started = Count(b.Monitor.textMon1.Text, "RF Ready");
-                int ready = Count(b.Log, "Control Ready");
+                int started = Bench.Count(b.Monitor.textMon1.Text, "RF Ready");
+                int ready = Bench.Count(b.Log, "Control Ready");
                 string status = b.Statuses.Single();
 
                 pause.Checked = false;
@@ -118,7 +114,7 @@ namespace iRunner.Tests
                 Assert.Equal(1, ready);
                 Assert.Equal("Running", status);
                 Assert.Equal(new[] { "Done" }, b.Statuses);
-                Assert.Equal(2, Count(b.Monitor.textMon1.Text, "RF Ready"));
+                Assert.Equal(2, Bench.Count(b.Monitor.textMon1.Text, "RF Ready"));
                 Assert.Equal(new[] { "0", "10" }, RunTests.Table(b).Select(r => r[0]).ToArray());
             }
         }

@@ -24,10 +24,6 @@ namespace iRunner.Tests
             return b.Monitor.textMon1.Text + b.Monitor.textMon2.Text;
         }
 
-        static int Count(string text, string part)
-        {
-            return Regex.Matches(text, Regex.Escape(part)).Count;
-        }
 
         [Fact]
         public void Each_logging_service_logs_every_step_on_the_logging_PC_and_ends()
@@ -54,8 +50,8 @@ namespace iRunner.Tests
                     Assert.Contains("TTI trace cores 0,1", File.ReadAllText(Path.Combine(run, "logging__" + step)));
                     Assert.Contains("UE Logging START" + step, log);
                     // One QXDM control line and one TTI trace a step, none after the run.
-                    Assert.Equal(1, Count(commands, "cmd: echo 5*4*D:\\" + folder + "\\logging__" + step + ".isf > C:\\qxdm_ctrl.txt"));
-                    Assert.Equal(1, Count(commands, "tti_trace.pl 0,1 D:\\" + folder + "\\logging__" + step + " 2"));
+                    Assert.Equal(1, Bench.Count(commands, "cmd: echo 5*4*D:\\" + folder + "\\logging__" + step + ".isf > C:\\qxdm_ctrl.txt"));
+                    Assert.Equal(1, Bench.Count(commands, "tti_trace.pl 0,1 D:\\" + folder + "\\logging__" + step + " 2"));
                 }
                 Assert.Equal("command*close\r\n", File.ReadAllText(Path.Combine(Ws1, "C", "qxdm_ctrl.txt")));
                 Assert.Contains("eNB configuration read", File.ReadAllText(Path.Combine(run, "enb_config.txt")));

@@ -51,7 +51,7 @@ namespace iRunner.Tests
             run.PerformClick();
             Bench.Pump(() =>
             {
-                if (Count(b.Log, ready) > seen.Count) seen.Add(probe());
+                if (Bench.Count(b.Log, ready) > seen.Count) seen.Add(probe());
                 return right.Enabled && run.Text == "Run";
             }, 120);
             Assert.True(right.Enabled && run.Text == "Run", "the run did not end in time; log:\n" + b.Log);
@@ -74,10 +74,6 @@ namespace iRunner.Tests
             return rows.Select(r => r[0]).ToArray();
         }
 
-        static int Count(string text, string what)
-        {
-            return Regex.Matches(text, Regex.Escape(what)).Count;
-        }
 
         [Fact]
         public void Jfw_sweep_parks_the_other_ports_steps_the_listed_ones_and_ends_at_the_start()
@@ -185,8 +181,8 @@ namespace iRunner.Tests
 
                 Assert.Equal(new[] { "Done" }, b.Statuses);
                 Assert.Contains("UEC HandShake Done", b.Log);
-                Assert.Equal(2, Count(b.Log, "MODEM START"));
-                Assert.Equal(2, Count(b.Log, "MODEM STOP"));
+                Assert.Equal(2, Bench.Count(b.Log, "MODEM START"));
+                Assert.Equal(2, Bench.Count(b.Log, "MODEM STOP"));
                 Assert.Contains("UEC THREAD EXIT", b.Log);
                 Assert.Equal(new[] { "0", "10" }, Steps(b.CaseFolder));
             }
