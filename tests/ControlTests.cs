@@ -40,14 +40,16 @@ namespace iRunner.Tests
 
         /// <summary>
         /// The rates of the server's lines the program shows before it stops the server for the
-        /// next step (lines may run together in the pane, each starting with "[").
+        /// next step, or after it starts it again (lines may run together in the pane, each
+        /// starting with "[").
         /// </summary>
-        static float[] FirstStepServerRates(Bench b)
+        static float[] ServerRates(Bench b, bool secondStep)
         {
             string server = b.Monitor.textMon2.Text;
             int stop = server.IndexOf("SERVER STOP:");
-            Assert.True(stop > 0, "the server did not stop between steps" + Why(b));
-            return Regex.Split(server.Substring(0, stop), @"\r\n|\n|\r|(?=\[)").Where(l => l.StartsWith("["))
+            int start = server.IndexOf("SERVER START:");
+            Assert.True(stop > 0 && start > stop, "the server did not restart between steps" + Why(b));
+            return Regex.Split(secondStep ? server.Substring(start) : server.Substring(0, stop), @"\r\n|\n|\r|(?=\[)").Where(l => l.StartsWith("["))
                 .Select(l => Regex.Match(l, @"(\d+\.\d+)\s?Mbits")).Where(m => m.Success).Select(m => float.Parse(m.Groups[1].Value)).ToArray();
         }
 
@@ -219,7 +221,7 @@ namespace iRunner.Tests
 
                 Assert.Equal(new[] { "Done" }, b.Statuses);
                 Assert.Equal("Adaptive Tput Coef=20%", b.Get<Label>("labAtput").Text);
-                float[] rates = FirstStepServerRates(b);
+                float[] rates = ServerRates(b, false);
                 Assert.NotEmpty(rates);
                 int expected = (int)Math.Ceiling(rates.Average() * 1.2);
                 string[] commands = Commands(b);
@@ -240,15 +242,17 @@ namespace iRunner.Tests
                 b.RunToEnd();
 
                 Assert.Equal(new[] { "Done" }, b.Statuses);
-                float[] rates = FirstStepServerRates(b);
+                float[] rates = ServerRates(b, false);
                 Assert.NotEmpty(rates);
                 // A Windows client does not show its command; the second step is measured at
                 // -b<N>M, and iperf's M is 2^20 bits.
                 double expected = Math.Ceiling(rates.Average() * 1.2) * 1.048576;
-                string[][] rows = RunTests.Table(b);
-                Assert.Equal(new[] { "0", "10" }, rows.Select(r => r[0]).ToArray());
-                Assert.True(Math.Abs(float.Parse(rows[1][1]) - expected) < expected * 0.02,
-                    "expected about " + expected + " at the second step from " + string.Join(" ", rates) + "\n" + b.Read("Manifest.txt") + Why(b));
+                Assert.Equal(new[] { "0", "10" }, RunTests.Table(b).Select(r => r[0]).ToArray());
+                // Measured by the restarted server (a late line of the first step may join the
+                // second step's row of the table).
+                float[] second = ServerRates(b, true);
+                Assert.True(second.Length > 0 && second.All(r => Math.Abs(r - expected) < expected * 0.02),
+                    "expected about " + expected + " at the second step from " + string.Join(" ", rates) + Why(b));
             }
         }
 
