@@ -204,11 +204,10 @@ class Session:
                 c.send("The system cannot find the path specified.\n")
         elif cmd in ("md", "mkdir"):
             for a in re.findall(r'"[^"]*"|\S+', arg):
-                local = self.path(a)[2]
-                if local.exists():
+                try:       # another login may make it at the same moment
+                    self.path(a)[2].mkdir(parents=True)
+                except FileExistsError:
                     c.send(f"A subdirectory or file {a} already exists.\n")
-                else:
-                    local.mkdir(parents=True)
         elif cmd in ("del", "erase"):
             for a in re.findall(r'"[^"]*"|[^\s/]\S*', arg):   # skips switches such as /q
                 drive, parts, local = self.path(a)

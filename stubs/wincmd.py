@@ -2,6 +2,7 @@
 enable_rnd_ports, get_config, ddragon, tti_trace), for running iRunner on one machine:
 maps a Windows path to the host's work folder, keeps the eNB state those scripts share
 in $IRUNNER_WORK/enb.json, and ends a script with DONE or FAIL."""
+import fcntl
 import json
 import os
 import sys
@@ -24,9 +25,11 @@ def state():
 
 
 def set_state(**kw):
-    tmp = STATE.with_suffix(f".{os.getpid()}")     # replaced whole: other logins read it too
-    tmp.write_text(json.dumps(dict(state(), **kw), indent=1))
-    tmp.replace(STATE)
+    with open(STATE.with_suffix(".lock"), "w") as lock:   # other logins change it too
+        fcntl.flock(lock, fcntl.LOCK_EX)
+        tmp = STATE.with_suffix(f".{os.getpid()}")     # replaced whole: other logins read it too
+        tmp.write_text(json.dumps(dict(state(), **kw), indent=1))
+        tmp.replace(STATE)
 
 
 def done(text):
