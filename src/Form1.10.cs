@@ -190,6 +190,7 @@ namespace iRunner
                 for (int x = snr_start; x <= snr_stop && !atten_script_ended; x += step)
                 {
                     string myatten = x.ToString();
+                    Invoke((MethodInvoker)delegate { progressCalc(snr_start, snr_stop, x); });
                     // Published so other threads can tag their measurement with the current
                     // attenuation.
                     atten_string = myatten;
@@ -248,6 +249,7 @@ namespace iRunner
                 for (int x = snr_start; x >= snr_stop && !atten_script_ended; x -= step)
                 {
                     string myatten = x.ToString();
+                    Invoke((MethodInvoker)delegate { progressCalc(snr_start, snr_stop, x); });
                     atten_string = myatten;
                     Invoke((MethodInvoker)delegate
                     {

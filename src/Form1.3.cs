@@ -701,6 +701,7 @@ namespace iRunner
 				{
 					if(atten_script_ended)  break;
 					string myatten = i.ToString();
+					this.Invoke((MethodInvoker)delegate { progressCalc(att_start, att_stop, i); });
 						
 					this.Invoke((MethodInvoker)delegate		{JFWTextBox.Paste(CRLF+"Wait for AMPS=" + myatten);} );
 					setAtten(atten_ports_arr, i, jfw);
@@ -732,6 +733,7 @@ namespace iRunner
 				{
 					if(atten_script_ended)  break;
 					string myatten = i.ToString();
+					this.Invoke((MethodInvoker)delegate { progressCalc(att_start, att_stop, i); });
 						
 					this.Invoke((MethodInvoker)delegate		{JFWTextBox.Paste(CRLF+"Wait for AMPS=" + myatten);} );
 					setAtten(atten_ports_arr, i, jfw);

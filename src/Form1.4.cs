@@ -252,6 +252,7 @@ namespace iRunner
                 for (double x = att_start; x <= att_stop && !atten_script_ended; x += att_step)
                 {
                     String myatten = (x).ToString();
+                    this.Invoke((MethodInvoker)delegate { progressCalc((int)att_start, (int)att_stop, (int)x); });
                     this.Invoke(new MethodInvoker(
                         delegate()
                         {
@@ -282,6 +283,7 @@ namespace iRunner
                 for (double x = att_start; x >= att_stop && !atten_script_ended; x -= att_step)
                 {
                     String myatten = (x).ToString();
+                    this.Invoke((MethodInvoker)delegate { progressCalc((int)att_start, (int)att_stop, (int)x); });
                     this.Invoke(new MethodInvoker(
                         delegate()
                         {

@@ -532,7 +532,12 @@ namespace iRunner
         /********************** Browser operations ***********************/
         private void undo_Click(object sender, EventArgs e)
         {
-            if (undoStack.Count > 0) undoStack.Pop().Invoke();
+            if (undoStack.Count > 0)
+            {
+                undoStack.Pop().Invoke();
+                // As the arrow handlers do: Run and the remove arrow only with something to run.
+                button1.Enabled = leftArr.Enabled = scriptList.Items.Count > 0;
+            }
         }
         /*****************************************************************/
         private void progressBar1_Click(object sender, EventArgs e)
@@ -594,10 +599,16 @@ namespace iRunner
         {
             if (e.Button == System.Windows.Forms.MouseButtons.Left)
             {
+                // Undo puts the removed items back at their places, the lowest place first.
+                ListViewItem[] removed = new ListViewItem[scriptList.SelectedItems.Count];
+                scriptList.SelectedItems.CopyTo(removed, 0);
+                int[] places = Array.ConvertAll(removed, item => item.Index);
+                Array.Sort(places, removed);
                 foreach (System.Windows.Forms.ListViewItem item in scriptList.SelectedItems)
                 {
                     scriptList.Items.Remove(item);
                 }
+                if (removed.Length > 0) undoStack.Push(() => { for (int i = 0; i < removed.Length; i++) scriptList.Items.Insert(places[i], removed[i]); return null; });
             }
 
             // With the list empty there is nothing to run or remove, so Run and the remove arrow
@@ -704,6 +715,7 @@ namespace iRunner
         /// </summary>
         private void rightArr_Click(object sender, MouseEventArgs e)
         {
+            int first = scriptList.Items.Count;
             if ((e.Button == MouseButtons.Left) && (scriptTree.SelectedNode != null))
             {
                 if (scriptTree.SelectedNode.GetNodeCount(false) == 0)
@@ -725,6 +737,10 @@ namespace iRunner
                 }                       
             }
             scriptTree.SelectedNode = null;
+            // One Undo takes back all that this press added.
+            ListViewItem[] added = new ListViewItem[scriptList.Items.Count - first];
+            for (int i = 0; i < added.Length; i++) added[i] = scriptList.Items[first + i];
+            if (added.Length > 0) undoStack.Push(() => { foreach (ListViewItem item in added) scriptList.Items.Remove(item); return null; });
             // new play snipit must reset the icrementer,  it will be used by after run play-chain
             scriptCount = 0;
 

@@ -614,6 +614,7 @@ namespace iRunner
 				for (int x = att_start; x <= att_stop && !atten_script_ended; )
 				{
 					myatten = x.ToString();
+					this.Invoke((MethodInvoker)delegate { progressCalc(att_start, att_stop, x); });
 					this.Invoke((MethodInvoker)delegate { monitor.DrowString2("CTRL-JFW-->" + myatten + " Attenuation"); });
 					//Pause SemaPhore
 					while (pauseBox.Checked)
@@ -637,6 +638,7 @@ namespace iRunner
 				for (int x = att_start; x >= att_stop && !atten_script_ended; )
 				{
 					myatten = x.ToString();
+					this.Invoke((MethodInvoker)delegate { progressCalc(att_start, att_stop, x); });
 					this.Invoke((MethodInvoker)delegate { monitor.DrowString2("CTRL-JFW-->" + myatten + " Attenuation"); });
 					//Pause SemaPhore
 					while (pauseBox.Checked)

@@ -122,6 +122,42 @@ namespace iRunner.Tests
         }
 
         [Fact]
+        public void Progress_bar_follows_the_steps_of_a_rising_and_a_falling_sweep()
+        {
+            using (Bench b = new Bench())
+            {
+                b.AddCase("up.txt", "dl_lin.txt", Own("data_duration=3\natten_step=5\n"));
+                b.AddCase("down.txt", "dl_lin.txt", Own("data_duration=3\natten_start=10\natten_stop=0\natten_step=5\n"));
+                Start(b);
+                b.Queue("up.txt");
+                b.Queue("down.txt");
+                ProgressBar bar = b.Get<ProgressBar>("testProgress");
+                Button run = b.Get<Button>("button1");
+                Button right = b.Get<Button>("rightArr");
+                // The bar's value each time a Monitor shows a new step.
+                List<string> seen = new List<string>();
+                Label shown = null;
+                string text = null;
+                run.PerformClick();
+                Bench.Pump(() =>
+                {
+                    Monitor monitor = Application.OpenForms.OfType<Monitor>().LastOrDefault();
+                    Label step = monitor == null ? null : monitor.Controls.OfType<Label>().FirstOrDefault(l => l.Text.Contains("-->"));
+                    if (step != null && (step != shown || step.Text != text))
+                    {
+                        shown = step;
+                        text = step.Text;
+                        seen.Add(Regex.Match(text, @"-->(\d+)").Groups[1].Value + "=" + bar.Value);
+                    }
+                    return right.Enabled && run.Text == "Run";
+                }, 180);
+
+                Assert.True(right.Enabled && run.Text == "Run", "the queue did not end" + Why(b));
+                Assert.Equal(new[] { "0=0", "5=50", "10=100", "10=0", "5=50", "0=100" }, seen);
+            }
+        }
+
+        [Fact]
         public void Two_cases_with_loop_count_two_run_four_times_in_order_and_return_to_Run()
         {
             using (Bench b = new Bench())

@@ -41,7 +41,8 @@ namespace iRunner.Tests
         /// <summary>
         /// Presses Run and pumps to the end of the run as Bench.RunToEnd does. Each time the run
         /// log shows one more line "ready" (the control thread has set a step and waits for the
-        /// iperf pair), probe() is kept: what the stand-in holds during that step.
+        /// iperf pair), probe() is kept: what the stand-in holds during that step, with "@" and the
+        /// progress bar's value.
         /// </summary>
         static List<string> RunWatchingSteps(Bench b, string ready, Func<string> probe)
         {
@@ -51,7 +52,7 @@ namespace iRunner.Tests
             run.PerformClick();
             Bench.Pump(() =>
             {
-                if (Bench.Count(b.Log, ready) > seen.Count) seen.Add(probe());
+                if (Bench.Count(b.Log, ready) > seen.Count) seen.Add(probe() + "@" + b.Get<ProgressBar>("testProgress").Value);
                 return right.Enabled && run.Text == "Run";
             }, 120);
             Assert.True(right.Enabled && run.Text == "Run", "the run did not end in time; log:\n" + b.Log);
@@ -91,7 +92,7 @@ namespace iRunner.Tests
                 Assert.Contains("HandShake Completed", b.Log);
                 Assert.Matches(@"AttenA1 = 7dB\r?\nAttenA2 = 9dB", b.Log);
                 Assert.Matches(@"Wait for AMPS=0\r?\nJFW Ready\r?\nWait for AMPS=10\r?\nJFW Ready\r?\n", b.Log);
-                Assert.Equal(new[] { "0,0", "10,10" }, steps);
+                Assert.Equal(new[] { "0,0@0", "10,10@100" }, steps);
                 Dictionary<string, string> ports = Ports("jfw1");
                 Assert.Equal(new[] { "0", "0" }, new[] { ports["A1"], ports["A2"] });
                 Assert.All(Enumerable.Range(3, 30), i => Assert.Equal("127", ports["A" + i]));
@@ -114,7 +115,7 @@ namespace iRunner.Tests
                 List<string> steps = RunWatchingSteps(b, "AFX Attenuator Ready", () => Ports("afx1")["1"] + "," + Ports("afx1")["3"]);
 
                 Assert.Equal(new[] { "Done", "Done" }, b.Statuses);
-                Assert.Equal(new[] { "5,5", "15,15" }, steps);
+                Assert.Equal(new[] { "5,5@0", "15,15@100" }, steps);
                 Dictionary<string, string> ports = Ports("afx1");
                 Assert.Equal(new[] { "5", "60", "5", "60", "60", "60", "60", "60" },
                     Enumerable.Range(1, 8).Select(i => ports[i.ToString()]).ToArray());
@@ -158,7 +159,7 @@ namespace iRunner.Tests
                 Assert.Contains("Mbits/sec", b.Read("Client_Cal.txt"));
                 Assert.Contains("Mbits/sec", b.Read("Server_Cal.txt"));
                 Assert.Matches(@"SET ATT 2\r?\n.*\r?\nAZM Ready\r?\nSET ATT 12\r?\n.*\r?\nAZM Ready\r?\n", b.Log);
-                Assert.Equal(new[] { "2.0", "12.0" }, steps);
+                Assert.Equal(new[] { "2.0@0", "12.0@100" }, steps);
                 Assert.Equal(new[] { "2", "12" }, Steps(b.CaseFolder));
                 string fader = File.ReadAllText(state);
                 Assert.Contains(@"""profile"": ""C:\\AZM\\profiles\\ped_b_2x2.prf""", fader);

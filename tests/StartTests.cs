@@ -72,6 +72,39 @@ namespace iRunner.Tests
         }
 
         [Fact]
+        public void Undo_takes_back_the_arrow_presses_newest_first()
+        {
+            using (Bench b = new Bench())
+            {
+                b.AddCase("a.txt", "dl_lin.txt");
+                Directory.CreateDirectory(Path.Combine(b.ConfigDir, "set"));
+                b.AddCase("set/b.txt", "dl_lin.txt");
+                b.AddCase("set/c.txt", "dl_lin.txt");
+                b.Start();
+                ListView list = b.Get<ListView>("scriptList");
+                Button undo = b.Get<Button>("undoButton");
+                Func<string> items = () => string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text));
+
+                b.Queue("a.txt");
+                b.Queue("set");
+                list.Items[0].Selected = true;
+                Bench.Click(b.Get<Button>("leftArr"));
+                Assert.Equal("b.txt:ok,c.txt:ok", items());
+
+                undo.PerformClick();
+                Assert.Equal("a.txt:ok,b.txt:ok,c.txt:ok", items());
+                undo.PerformClick();
+                Assert.Equal("a.txt:ok", items());
+                Assert.True(b.Get<Button>("button1").Enabled);
+                undo.PerformClick();
+                undo.PerformClick();
+                Assert.Equal("", items());
+                Assert.False(b.Get<Button>("button1").Enabled);
+                Assert.False(b.Get<Button>("leftArr").Enabled);
+            }
+        }
+
+        [Fact]
         public void Palette_recolours_and_csFlip_switches_sides()
         {
             using (Bench b = new Bench())
