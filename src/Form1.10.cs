@@ -32,7 +32,7 @@ namespace iRunner
             string user = fader_win_host_login;
             string pass = fader_win_host_password;
             string telnetHost = fader_win_host;
-            Terminal tn;
+            Terminal tn = null;
             ctrlThreadRunning = true;
             Invoke((MethodInvoker)delegate
             {
@@ -40,18 +40,17 @@ namespace iRunner
                 WinAZMTextBox.Paste("Start Windows telnet" + CRLF);
                 WinAZMTextBox.Paste("Connect..." + CRLF);
             });
-            // Port 23 is telnet, and the timeout comes from the settings text. int.Parse throws
-            // here, outside the handshake try, so a bad value ends the thread without setting
-            // atten_script_ended.
-            tn = new Terminal(telnetHost, 23, int.Parse(fader_win_telnet_timeout), 80, 40);
-            tn.Connect();
-            Invoke((MethodInvoker)delegate
-            {
-                WinAZMTextBox.Paste("Connected..." + CRLF);
-            });
             // HANDSHAKE
             try
             {
+                // Port 23 is telnet, and the timeout comes from the settings text. A bad value,
+                // like a failed connect, lands in the catch below, which sets atten_script_ended.
+                tn = new Terminal(telnetHost, 23, int.Parse(fader_win_telnet_timeout), 80, 40);
+                tn.Connect();
+                Invoke((MethodInvoker)delegate
+                {
+                    WinAZMTextBox.Paste("Connected..." + CRLF);
+                });
                 tn.WaitForString("login:");
                 Invoke((MethodInvoker)delegate
                 {
@@ -77,6 +76,7 @@ namespace iRunner
                         WinAZMTextBox.Paste(CRLF + "AZM TELNET LOGIN ERROR *******");
                         WinAZMTextBox.Paste(CRLF + "AZIMUTH THREAD EXIT" + CRLF);
                     });
+                    tn.Close();
                     atten_script_ended = true;
                     ctrlThreadRunning = false;
                     return;
@@ -94,6 +94,7 @@ namespace iRunner
                     WinAZMTextBox.Paste(CRLF + "AZM TELNET LOGIN ERROR *******");
                     WinAZMTextBox.Paste(CRLF + "AZIMUTH THREAD EXIT" + CRLF);
                 });
+                if (tn != null) tn.Close();
                 atten_script_ended = true;
                 ctrlThreadRunning = false;
                 return;
@@ -416,6 +417,7 @@ namespace iRunner
                 tn.VirtualScreen.CleanScreen();
             }
 
+            tn.Close();
             Invoke((MethodInvoker)delegate
             {
                 UECTextBox.Paste(CRLF + "UEC THREAD EXIT");
@@ -473,6 +475,7 @@ namespace iRunner
             }
             catch (Exception ex)
             {
+                fs.Close();
                 textBox5.Paste(CRLF + ex.Message + ":ftpUpload() Error" + CRLF);
                 textBox5.Update();
             }
@@ -480,9 +483,10 @@ namespace iRunner
 
         private void ftpDownload(string filePath, string fileName)
         {
+            FileStream outputStream = null;
             try
             {
-                FileStream outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
+                outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
                 // The host and folder are fixed, and no credentials are set on this request.
                 System.Net.FtpWebRequest request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(new Uri("ftp://ws_win_host/WS_logs/" + fileName));
                 request.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
@@ -509,6 +513,7 @@ namespace iRunner
             }
             catch (Exception ex)
             {
+                if (outputStream != null) outputStream.Close();
                 textBox5.Paste(CRLF + ex.Message + ":ftpDownload() Error" + CRLF);
                 textBox5.Update();
             }

@@ -21,7 +21,7 @@ namespace iRunner
                    ws_cmd      = @log_service_script[index],
                    telnet_prompt = ">";
 
-            Terminal tn;
+            Terminal tn = null;
             MethodInvoker miFocus = null, miPassword = null, miError = null, miShark = null;
 
             Match matches;
@@ -35,15 +35,14 @@ namespace iRunner
             }));
 
 
-            tn = new Terminal(ws_host, 23, Int32.Parse(log_service_terminal_timeout[index]), 80, 40);
-            tn.Connect();
-            this.Invoke(new MethodInvoker(delegate
-            {
-                WinWSTextBox.Paste("Connected..." + CRLF);
-            }));
-
             try
             {
+                tn = new Terminal(ws_host, 23, Int32.Parse(log_service_terminal_timeout[index]), 80, 40);
+                tn.Connect();
+                this.Invoke(new MethodInvoker(delegate
+                {
+                    WinWSTextBox.Paste("Connected..." + CRLF);
+                }));
                 tn.WaitForString("login:");
                 if (miFocus == null)
                     miFocus = delegate()
@@ -74,6 +73,7 @@ namespace iRunner
                         };
                     this.Invoke(miError);
 
+                    tn.Close();
                     atten_script_ended = true;
                     log_service_thread[index] = false;
                     return;
@@ -96,6 +96,7 @@ namespace iRunner
                     };
                 this.Invoke(miError);
 
+                if (tn != null) tn.Close();
                 atten_script_ended = true;
                 log_service_thread[index] = false;
                 return;
@@ -219,7 +220,7 @@ namespace iRunner
                 miMkdir = null;
 
             string f = "";
-            Terminal tn;
+            Terminal tn = null;
             Match matches;
 
 
@@ -231,15 +232,14 @@ namespace iRunner
             }));
 
 
-            tn = new Terminal(logging_host, 23, Int32.Parse(log_service_terminal_timeout[index]), 80, 40);
-            tn.Connect();
-            this.Invoke(new MethodInvoker(delegate
-            {
-                WinWSTextBox.Paste("Connected..." + CRLF);
-            }));
-
             try
             {
+                tn = new Terminal(logging_host, 23, Int32.Parse(log_service_terminal_timeout[index]), 80, 40);
+                tn.Connect();
+                this.Invoke(new MethodInvoker(delegate
+                {
+                    WinWSTextBox.Paste("Connected..." + CRLF);
+                }));
                 tn.WaitForString("login:");
                 if (miFocus == null)
                     miFocus = delegate()
@@ -267,6 +267,7 @@ namespace iRunner
                         };
                     this.Invoke(miError);
 
+                    tn.Close();
                     atten_script_ended = true;
                     log_service_thread[index] = false;
                     return;
@@ -288,6 +289,7 @@ namespace iRunner
                         WinWSTextBox.Paste(CRLF + "ENB Logging THREAD EXIT");
                     };
                 this.Invoke(miError);
+                if (tn != null) tn.Close();
                 atten_script_ended = true;
                 log_service_thread[index] = false;
                 return;
@@ -327,9 +329,11 @@ namespace iRunner
             tn.WaitForString(logging_prompt);
             tn.SendResponse("enable_ssh.pl", true);
 
-            // The script output (up to 10 time units) is kept so it can be shown ahead of the next
-            // step.
-            f = tn.WaitForRegEx("[DONE|FAIL]", 10);
+            // The script's result, DONE or FAIL (waited for up to 10 time units), is kept so it can
+            // be shown ahead of the next step. The screen is cleared so the next wait cannot match
+            // it again.
+            f = tn.WaitForRegEx("DONE|FAIL", 10);
+            tn.VirtualScreen.CleanScreen();
 
             this.Invoke(new MethodInvoker(delegate
             {
@@ -337,7 +341,8 @@ namespace iRunner
             }));
 
             tn.SendResponse("enable_rnd_ports.pl", true);
-            f = tn.WaitForRegEx("[DONE|FAIL]", 10);
+            f = tn.WaitForRegEx("DONE|FAIL", 10);
+            tn.VirtualScreen.CleanScreen();
 
             this.Invoke(new MethodInvoker(delegate
             {
@@ -347,7 +352,7 @@ namespace iRunner
             // The logging script is given the run folder with a trailing backslash. For example,
             // dir "C:\LOGS" and folder "run1" give "C:\LOGS\run1\".
             tn.SendResponse(logging_script_file + " " + logging_dir + "\\" + logFolder + "\\", true);
-            f = tn.WaitForRegEx("[DONE|FAIL]", 15);
+            f = tn.WaitForRegEx("DONE|FAIL", 15);
 
             this.Invoke(new MethodInvoker(delegate
             {
@@ -396,12 +401,12 @@ namespace iRunner
             {
                 MethodInvoker m1 = null;
                 MethodInvoker m2 = null;
+                bool waitForOpenSlot;
+                waitForOpenSlot = true;
+                int openHostSlot;
 
                 try
                 {
-                    bool waitForOpenSlot;
-                    waitForOpenSlot = true;
-                    int openHostSlot;
 
                         // Each Windows host has a counter in winHostHash that is only touched
                         // while mymutex is held. The loop waits in 50 ms steps while the counter
@@ -463,6 +468,15 @@ namespace iRunner
                         ClientTextBox.Paste(CRLF + "EXCEPTION: Telnet Sync Error: univClient()");
                     };
                     this.Invoke(m2);
+                    // A slot taken above is given back, as after a login.
+                    if (!waitForOpenSlot)
+                    {
+                        mymutex.WaitOne();
+                        openHostSlot = (int)winHostHash[host];
+                        winHostHash.Remove(host);
+                        winHostHash.Add(host, --openHostSlot);
+                        mymutex.ReleaseMutex();
+                    }
                     atten_script_ended = true;
                     return;
                 }
@@ -961,8 +975,8 @@ namespace iRunner
                                 Match match_string = Regex.Match(output[j], "(\\d+\\.\\d+)- ?(\\d+\\.\\d+)");
                                 if (match_string.Success)
                                 {
-                                    float start_time = Convert.ToSingle(match_string.Groups[1].Value);
-                                    float end_time = Convert.ToSingle(match_string.Groups[2].Value);
+                                    float start_time = Convert.ToSingle(match_string.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+                                    float end_time = Convert.ToSingle(match_string.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
 
                                     // data_duration must parse as a number. A parse failure throws
                                     // into the catch below, which ends the script.

@@ -210,12 +210,12 @@ namespace iRunner
 								reg = Regex.Match(stsplt[i],@"(\d+\.\d+)-\s?(\d+\.\d+)");
 
 								// A stricter match with literal dots is used to parse the numbers.
-								// float.Parse follows the current culture.
+								// iperf's times are read with the invariant culture.
 								if (reg.Success)
 								{
 									float F1,F2,Fd;
-									F1 = float.Parse(reg.Groups[1].Value);
-									F2 = float.Parse(reg.Groups[2].Value);
+									F1 = float.Parse(reg.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+									F2 = float.Parse(reg.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
 									Fd = float.Parse(data_duration);
 									// An interval that spans the whole duration is the final
 									// summary. For example, "0.0-30.0" with a duration of 30 stops
@@ -616,15 +616,16 @@ namespace iRunner
 															JFWTextBox.Paste("Connect..."+CRLF);
 					} );
 
-			Terminal jfw = new Terminal (atten_telnet_host, jfw_port, int.Parse(atten_telnet_timeout), 80, 40);
-			jfw.Connect();
-
-            this.Invoke((MethodInvoker)delegate		{JFWTextBox.Paste("Connected..."+CRLF);
-															} );	
-
+			Terminal jfw = null;
 
 			try
 			{
+				jfw = new Terminal (atten_telnet_host, jfw_port, int.Parse(atten_telnet_timeout), 80, 40);
+				jfw.Connect();
+
+				this.Invoke((MethodInvoker)delegate		{JFWTextBox.Paste("Connected..."+CRLF);
+															} );	
+
 				jfw.SendResponse(CRLF, true);
 				// A CRLF is sent and the reply must contain "error" to count as a handshake. A
 				// null result, which means the wait ended without it, is treated as a login
@@ -634,6 +635,7 @@ namespace iRunner
 					this.Invoke((MethodInvoker)delegate {
 					JFWTextBox.Paste(CRLF+"JFW TELNET LOGIN ERROR *******");
 					JFWTextBox.Paste(CRLF+"JFW THREAD EXIT");} );
+					jfw.Close();
 					atten_script_ended = true;
 					ctrlThreadRunning = false;
 					return;
@@ -656,6 +658,7 @@ namespace iRunner
 					JFWTextBox.Paste(CRLF+"JFW TELNET LOGIN ERROR *******");
 					JFWTextBox.Paste(CRLF+"JFW THREAD EXIT");
 				});
+				if (jfw != null) jfw.Close();
 				atten_script_ended = true;
 				ctrlThreadRunning = false;
 				return;
@@ -676,7 +679,7 @@ namespace iRunner
 					{
 						if (atten_ports_arr[epd] == erette) epd_skip_setting = true;
 					}
-					if ((epd_skip_setting == false) && (Convert.ToUInt16(atten_max) < 1000))
+					if ((epd_skip_setting == false) && UInt16.TryParse(atten_max, out UInt16 max) && (max < 1000))
 					{
 						setAttenInit(ra,atten_max, jfw);
                         // verion 0.9.2.2.0 JFW bug fix sync problem
@@ -883,10 +886,10 @@ namespace iRunner
 
 					if (plug_session_ue_host_type_list[i] == "Win")
 					{
+						bool aRun = true;
+						int aC;
 						try
 						{
-						  	bool aRun = true;
-						  	int aC;
 				            // Connections per Windows host are limited by a shared counter under
 				            // mymutex. Once the count is above maxTelnetPreloginSessions, the
 				            // thread polls every 50 ms. The cast throws if the host was never
@@ -914,8 +917,7 @@ namespace iRunner
 								textBox5.Paste("Connected..."+CRLF);} );
 
 								status = plugin_telnet_ue(tn, i);
-							// The slot is given back after login. It is not given back on the
-							// exception path.
+							// The slot is given back after login, or in the catch below.
 							mymutex.WaitOne();
 							aC = (int)winHostHash[plug_session_ue_host_ip_list[i]];
 							if (aC > 0)
@@ -930,6 +932,15 @@ namespace iRunner
 								this.Invoke((MethodInvoker)delegate		{
 									textBox5.Paste(CRLF+"EXCEPTION: Telnet Sync Error: get_plugin_UE_IP()");
 								} );
+							if (!aRun)
+							{
+								mymutex.WaitOne();
+								aC = (int)winHostHash[plug_session_ue_host_ip_list[i]];
+								winHostHash.Remove(plug_session_ue_host_ip_list[i]);
+								winHostHash.Add(plug_session_ue_host_ip_list[i], --aC);
+								mymutex.ReleaseMutex();
+							}
+							tn.Close();
 							uepl_Ready=false;
                             this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"GET_PLUGIN_UE_IP THREAD EXIT ");} );
                             atten_script_ended = true;
@@ -951,6 +962,7 @@ namespace iRunner
 						this.Invoke((MethodInvoker)delegate		{
 						textBox5.Paste(CRLF+"NO UE IP FOUND");
 						} );
+						tn.Close();
 						uepl_Ready=false;
                             this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"GET_PLUGIN_UE_IP THREAD EXIT ");} );
                             atten_script_ended = true;
@@ -988,7 +1000,7 @@ namespace iRunner
 		{
 			string shellprompt = ">";
 			// Linux hosts end the login at "$", others at ">". The login wait uses this prompt,
-			// but the fetch always waits for ">".
+			// and so does the fetch.
 			if(plug_session_ue_host_type_list[i] == "Lin") shellprompt = "$";
 			this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"TELNET sending UN");} );
 			tn.VirtualScreen.CleanScreen();
@@ -1008,6 +1020,7 @@ namespace iRunner
 		{
 
 			string shellprompt = ">";
+			if (plug_session_ue_host_type_list[i] == "Lin") shellprompt = "$";
 
 			string output = null;
 			tn.SendResponse ("\r",true);
@@ -1016,16 +1029,18 @@ namespace iRunner
 			this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"FETCH_UE_IP");} );
 
 			tn.VirtualScreen.CleanScreen();
-			tn.SendResponse ("ipconfig | find \"Address\"",true);
+			// A Linux host is asked as fetch_lin_ue_ip asks it, a Windows host as fetch_win_ue_ip.
+			tn.SendResponse (shellprompt == "$" ? "ifconfig | grep addr:" : "ipconfig | find \"Address\"",true);
 			tn.WaitForString (shellprompt);
 
 			output = tn.VirtualScreen.Hardcopy();
-			// data_ue_endpoint_ip_regexp must capture the address in group 1.
+			// data_ue_endpoint_ip_regexp must capture the address in group 1, or on Linux match
+			// only the address.
 			Match myexp = Regex.Match(output, data_ue_endpoint_ip_regexp);
 			if (myexp.Success)
 			{
-				plug_session_ue_ip_list[i] = myexp.Groups[1].Value;
-				this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"UE_IP= "+ myexp.Groups[1].Value);} );
+				plug_session_ue_ip_list[i] = shellprompt == "$" ? myexp.Value : myexp.Groups[1].Value;
+				this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"UE_IP= "+ plug_session_ue_ip_list[i]);} );
 				tn.Close();
 				return true;
 			}

@@ -87,7 +87,7 @@ namespace iRunner
                 tn.SendResponse(tpassw, true);
                 if ((tn.WaitForString(prompt)) == null)
                 {
-                    t5Print(CRLF + "TSHARK_PC TELNET LOGIN ERROR *******"); return null;
+                    t5Print(CRLF + "TSHARK_PC TELNET LOGIN ERROR *******"); tn.Close(); return null;
                 }
                 t5Print(CRLF + tn.VirtualScreen.Hardcopy().TrimEnd());
                 t5Print(CRLF + "HandShake Done");
@@ -142,16 +142,17 @@ namespace iRunner
            }));
 
             //******************************************************
-            Terminal tn = new Terminal(afx_att_telnet_host,portNO, int.Parse(afx_att_telnet_timeout), 80, 40);
-            tn.Connect();
-            this.Invoke(new MethodInvoker(
-                delegate()
-                {
-                    AFXTextBox.Paste("Connected..." + CRLF);
-                }));
+            Terminal tn = null;
 
             try
             {
+                tn = new Terminal(afx_att_telnet_host,portNO, int.Parse(afx_att_telnet_timeout), 80, 40);
+                tn.Connect();
+                this.Invoke(new MethodInvoker(
+                    delegate()
+                    {
+                        AFXTextBox.Paste("Connected..." + CRLF);
+                    }));
                 tn.SendResponse(CRLF, true);
                 // A "Connection failed" banner after the first CR ends the thread. Both flags are
                 // cleared so the rest of the program sees the script as finished.
@@ -193,7 +194,7 @@ namespace iRunner
 
                 atten_script_ended = true;
                 ctrlThreadRunning = false;
-                tn.Close();
+                if (tn != null) tn.Close();
                 return;
             }
             tn.SendResponse(CRLF, true);
@@ -220,7 +221,7 @@ namespace iRunner
 
                     // Unused ports are parked at afx_att_max only when that value parses as a UInt16
                     // below 1000.
-                    if (!used&&Convert.ToUInt16(afx_att_max)<1000)
+                    if (!used&&UInt16.TryParse(afx_att_max, out UInt16 max)&&max<1000)
                     {
                         setAttenInit_afx(l, afx_att_max, tn);
                         Thread.Sleep(50);
@@ -620,7 +621,7 @@ namespace iRunner
         public void sendComToPS(Hashtable myHash, string setCom)
         {
             
-		  Terminal tn2;
+		  Terminal tn2 = null;
             try
             {
                 tn2 = new Terminal((string)myHash["IP:"], 23, 10, 80, 40);
@@ -666,6 +667,7 @@ namespace iRunner
             }
             catch
             {
+                if (tn2 != null) tn2.Close();
                 MessageBox.Show((string)myHash["Name:"] + ">PS LOGIN FAILS");
             }
         }
@@ -698,13 +700,13 @@ namespace iRunner
 
             if (host_type == "Win")
 		  {
+                   // Caps concurrent logins per Windows host. A caller waits in 50 ms steps
+                   // while the count is above maxTelnetPreloginSessions, then increments it
+                   // under mymutex.
+                   bool busy=true;
+                   int sess_curr;
 		  	   try
                    {
-                   	   // Caps concurrent logins per Windows host. A caller waits in 50 ms steps
-                   	   // while the count is above maxTelnetPreloginSessions, then increments it
-                   	   // under mymutex.
-                   	   bool busy=true;
-				int sess_curr;
 					while(busy){
 						mymutex.WaitOne();
 						sess_curr=(int)winHostHash[host];
@@ -747,6 +749,15 @@ namespace iRunner
                             textBox5.Paste(ResourcesFile1.CRLF + "NO CONNECTION TO " + host + " UE_IP NOT FOUND");
                             	 
                    	   }));
+                       // A slot taken above is given back, as after a login.
+                       if(!busy){
+                           mymutex.WaitOne();
+                           sess_curr=(int)winHostHash[host];
+                           winHostHash.Remove(host);
+                           winHostHash.Add(host,--sess_curr);
+                           mymutex.ReleaseMutex();
+                       }
+                       tn.Close();
                        // A connection failure ends the attenuator script as well as this thread.
                        atten_script_ended = true;
                        return;
@@ -778,18 +789,19 @@ namespace iRunner
 					 ue_Ready=true;
         	  			break;
         	  		default:
+        	  			tn.Close();
         	  			ue_Ready=false;
         	  			break;
         	  	
         	  	}
         	  	
-        	  }else ue_Ready=false;
+        	  }else{ tn.Close(); ue_Ready=false; }
 
-             // With plug-in sessions active, the new IP is recorded against the host and the list
-             // is reprinted.
+             // With plug-in sessions active, a new IP that was found is recorded against the host
+             // and the list is reprinted.
              if(plug_session_on&&plugSessionCounter>0)
              {
-			   update_plugin_ip_list(host,data_ue_endpoint_ip);
+			   if(ue_Ready) update_plugin_ip_list(host,data_ue_endpoint_ip);
 			   print_plugin_ip_list();
              }
 

@@ -287,10 +287,11 @@ namespace iRunner
                 string ueSsR = (string)ueStack.Pop();
                 if (!ueHash.ContainsKey(ueSsR))
                 {
+                    StreamReader cfgReader = null;
                     try
                     {
                         #region HostConfigParser
-                        StreamReader cfgReader = new StreamReader("Host.config");
+                        cfgReader = new StreamReader("Host.config");
                         string cfgLine;
                         while ((cfgLine = cfgReader.ReadLine()) != null)
                         {
@@ -307,13 +308,14 @@ namespace iRunner
                                 ueHash.Add(ueSsR, cfgMatch.Groups[8].Value + "," + cfgMatch.Groups[9].Value);
                             }
                         }
-                        // Close is not reached when an exception is thrown, so the reader stays
-                        // open on that path.
+                        // Close is not reached when an exception is thrown, so the catch closes the
+                        // reader on that path.
                         cfgReader.Close();
                         #endregion
                     }
                     catch
                     {
+                        if (cfgReader != null) cfgReader.Close();
                         textBox5.Paste("Read Error hashUEs()" + CRLF);
                     }
                 }

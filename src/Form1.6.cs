@@ -16,10 +16,11 @@ namespace iRunner
             String inputStr;
             Match m;
             int i = 0;
+            StreamReader infolog = null;
 
             try
             {
-                StreamReader infolog = new StreamReader(testCase);
+                infolog = new StreamReader(testCase);
 
                 // At most loggingCounter enabled services are read. Disabled ones do not count
                 // toward that limit.
@@ -37,7 +38,7 @@ namespace iRunner
                                 // position, not by key. A missing or reordered key stores "" for
                                 // that slot and pushes every later key one line off. If the file
                                 // ends early, ReadLine returns null and Regex.Match throws, which
-                                // lands in the catch.
+                                // lands in the catch, which closes the file.
                                 inputStr = infolog.ReadLine();
                                 m = Regex.Match(inputStr, @"log_service_host_name=(\S+)");
                                 if (m.Success)
@@ -118,6 +119,7 @@ namespace iRunner
             }
             catch
             {
+                if (infolog != null) infolog.Close();
                 textBox5.Paste(CRLF + testCase + " : Logging Services Read Error" + CRLF);
             }
         }
@@ -223,9 +225,9 @@ namespace iRunner
                                 if (!range.Contains(m.Groups[1].Value))
                                 {
                                     range.Push(m.Groups[1].Value);
-                                    // float.Parse uses the current culture, so a decimal-comma
-                                    // locale reads "12.5" as 125.
-                                    throughput += float.Parse(m.Groups[2].Value);
+                                    // iperf writes a dot whatever the locale, so the rate is
+                                    // read with the invariant culture.
+                                    throughput += float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
                                     quantity++;
                                 }
                             }
@@ -330,7 +332,7 @@ namespace iRunner
                                 if (!range.Contains(m.Groups[1].Value))
                                 {
                                     range.Push(m.Groups[1].Value);
-                                    throughput += float.Parse(m.Groups[2].Value);
+                                    throughput += float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
                                     quantity++;
                                 }
                             }
@@ -451,7 +453,7 @@ namespace iRunner
                         if (!range.Contains(m.Groups[1].Value))
                         {
                             range.Push(m.Groups[1].Value);
-                            throughput += float.Parse(m.Groups[2].Value);
+                            throughput += float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
                             quantity++;
                         }
                     }
@@ -517,7 +519,7 @@ namespace iRunner
                         if (!range.Contains(m.Groups[1].Value))
                         {
                             range.Push(m.Groups[1].Value);
-                            throughput += float.Parse(m.Groups[2].Value);
+                            throughput += float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
                             quantity++;
                         }
                     }
@@ -577,9 +579,9 @@ namespace iRunner
 
             if (data_server_host_type == "Win")
             {
+                bool waiting = true;
                 try
                 {
-                    bool waiting = true;
                     while (waiting)
                     {
                         mymutex.WaitOne();
@@ -626,8 +628,19 @@ namespace iRunner
                     {
                         ServerTextBox.Paste(CRLF + "EXCEPTION: Telnet Sync Error: univServer()");
                     }));
+                    // A slot taken above is given back, as after a login.
+                    if (!waiting)
+                    {
+                        mymutex.WaitOne();
+                        sessions = (int)winHostHash[data_server_host];
+                        winHostHash.Remove(data_server_host);
+                        winHostHash.Add(data_server_host, sessions - 1);
+                        mymutex.ReleaseMutex();
+                    }
+                    tn.Close();
                     // Setting atten_script_ended tells the other loops in this run to stop.
                     atten_script_ended = true;
+                    srThreadRunning = false;
                     return;
                 }
             }
@@ -843,7 +856,7 @@ namespace iRunner
                             Match rate = Regex.Match(splitted[i], "(\\d+\\.\\d+)\\s?Mbits");
                             if (rate.Success)
                             {
-                                rateSum += float.Parse(rate.Groups[1].Value);
+                                rateSum += float.Parse(rate.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
                                 rateCount++;
                             }
                         }

@@ -420,15 +420,15 @@ namespace iRunner
         }
 
        /// <summary>
-       /// Sends only the part of textBox5 added since the last call to writeTcTrace; any exception,
-       /// such as from Substring when the text got shorter, is swallowed and the stored length is
-       /// left as it was.
+       /// Sends only the part of textBox5 added since the last call to writeTcTrace. Once the text
+       /// got shorter, as after a clear, it is sent from its start again.
        /// </summary>
        private void textBox5_TextChanged(object sender, EventArgs e)
         {
             try
             {
                 string tcTrace = textBox5.Text;
+                if (tcTrace.Length < textBox5TextLenght) textBox5TextLenght = 0;
                 writeTcTrace(tcTrace.Substring(textBox5TextLenght));
                 textBox5TextLenght = textBox5.TextLength;
 
@@ -945,7 +945,7 @@ namespace iRunner
                             Match match = Regex.Match(splitted[i], @"(\d+\.\d+)\s?Mbits");
                             if (match.Success)
                             {
-                                totalTput = totalTput + float.Parse(match.Groups[1].Value);
+                                totalTput = totalTput + float.Parse(match.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
                                 measureCount++;
                             }
                         } 

@@ -104,6 +104,7 @@ namespace iRunner
 							WinWSTextBox.Paste(CRLF + "UE Logging TELNET LOGIN ERROR *******");
 							WinWSTextBox.Paste(CRLF + "UE Logging THREAD EXIT");
 						});
+					telnetConnection.Close();
 					log_service_thread[service_index] = false;
 					return;
 				}
@@ -120,6 +121,7 @@ namespace iRunner
 					WinWSTextBox.Paste(CRLF + "UE Logging TELNET LOGIN ERROR *******");
 					WinWSTextBox.Paste(CRLF + "UE Logging THREAD EXIT");
 				});
+				telnetConnection.Close();
 				log_service_thread[service_index] = false;
 				return;
 
@@ -797,16 +799,10 @@ namespace iRunner
 				else timeBox.Text = "err";
 			}
 			labDur.Text = "Duration=" + data_duration;
-			// Throws if data_tput_adjustment is not an integer that fits in Int16. A value of zero
-			// or less shows the coefficient as Off.
-			if (System.Convert.ToInt16(data_tput_adjustment) > 0)
-				labAtput.Text = "Adaptive Tput Coef=" + data_tput_adjustment + "%";
-			else
-				labAtput.Text = "Adaptive Tput Coef=Off";
 
 			if (cBoxStep.Checked)
 			{
-				// Start and stop may be negative, but the step must be an unsigned integer. The
+				// Start and stop may be negative, but the step must be a positive integer. The
 				// attenuator loops rely on this to move toward stop.
 				Match component = Regex.Match(startBox.Text, @"^-?\d+$");
 				if (component.Success)
@@ -826,7 +822,7 @@ namespace iRunner
 				}
 				else stopBox.Text = "err";
 
-				component = Regex.Match(stepBox.Text, @"^\d+$");
+				component = Regex.Match(stepBox.Text, @"^0*[1-9]\d*$");
 				if (component.Success)
 				{
 					fader_step = stepBox.Text;
@@ -844,6 +840,12 @@ namespace iRunner
 				}
 				else atputBox.Text = "err";
 			}
+			// Throws if data_tput_adjustment is not an integer that fits in Int16. A value of zero
+			// or less shows the coefficient as Off.
+			if (System.Convert.ToInt16(data_tput_adjustment) > 0)
+				labAtput.Text = "Adaptive Tput Coef=" + data_tput_adjustment + "%";
+			else
+				labAtput.Text = "Adaptive Tput Coef=Off";
 			if (fader_azm) // AZM Agilient
 			{
 				labStart.Text = "Start=" + fader_start;

@@ -40,12 +40,13 @@ namespace iRunner
             log_service_thread[selectedObject] = true;
             this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Start Windows telnet" + CRLF); }));
             this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connect..."  + CRLF); }));
-            Terminal tn = new Terminal(host, 23, (int.Parse(log_service_terminal_timeout[selectedObject])), 80, 40);
-            tn.Connect();
-            this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connected..." + CRLF); }));
+            Terminal tn = null;
 
             try
             {
+                tn = new Terminal(host, 23, (int.Parse(log_service_terminal_timeout[selectedObject])), 80, 40);
+                tn.Connect();
+                this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connected..." + CRLF); }));
                 // wait for the login prompt and enter the login id
                 tn.WaitForString("login:");
                 this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("login id = " + login + CRLF); }));
@@ -67,6 +68,7 @@ namespace iRunner
                     }));
                     // Ending the script here also stops the other loops that poll
                     // atten_script_ended.
+                    tn.Close();
                     atten_script_ended = true;
                     log_service_thread[selectedObject] = false;
                     return;
@@ -81,42 +83,42 @@ namespace iRunner
                     WinWSTextBox.Paste(CRLF + "TTI Logging TELNET LOGIN ERROR *******");
                     WinWSTextBox.Paste(CRLF + "TTI Logging THREAD EXIT");
                 }));
+                if (tn != null) tn.Close();
                 atten_script_ended = true;
                 log_service_thread[selectedObject] = false;
                 return;
             }
-            // An empty line makes the prompt print again, so the following wait has something to
-            // match.
-            tn.SendResponse(CRLF, false);
-            tn.WaitForString(loginText);
-            tn.SendResponse("enable_ssh.pl", true);
-            this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("enable_ssh.pl" + CRLF); }));
-            tn.SendResponse("enable_rnd_ports.pl", true);
-            this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("enable_rnd_ports.pl" + CRLF); }));
-            tn.SendResponse(CRLF, false);
-            tn.WaitForString(loginText);
-            // The drive letter (for example "D:") is sent on its own first, because chdir alone
-            // does not switch drives on Windows.
-            Match drive = System.Text.RegularExpressions.Regex.Match(logging_dir, "(.:)");
-            if (drive.Success)
-                tn.SendResponse(drive.Groups[1].Value, true);
-            this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("chdir " + logging_dir + CRLF); }));
-            tn.SendResponse("chdir " + logging_dir, true);
-            tn.WaitForString(loginText);
-            this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("mkdir " + logFolder + CRLF); }));
-            tn.SendResponse("mkdir " + logFolder, true);
-            tn.WaitForString(loginText);
-            // The target path has the form dir\folder\, matching the folder created just above.
-            tn.SendResponse("get_config.pl " + logging_dir + "\\" + logFolder + "\\",true);
-            // The wait is capped at 15 so a config script that never answers does not hang the
-            // thread.
-            tn.WaitForRegEx("[DONE|FAIL]",15);
-            this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connection established." + CRLF); }));
-            this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("TTI Logging READY" + CRLF); }));
-
-
             try
             {
+                // An empty line makes the prompt print again, so the following wait has something
+                // to match.
+                tn.SendResponse(CRLF, false);
+                tn.WaitForString(loginText);
+                tn.SendResponse("enable_ssh.pl", true);
+                this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("enable_ssh.pl" + CRLF); }));
+                tn.SendResponse("enable_rnd_ports.pl", true);
+                this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("enable_rnd_ports.pl" + CRLF); }));
+                tn.SendResponse(CRLF, false);
+                tn.WaitForString(loginText);
+                // The drive letter (for example "D:") is sent on its own first, because chdir alone
+                // does not switch drives on Windows.
+                Match drive = System.Text.RegularExpressions.Regex.Match(logging_dir, "(.:)");
+                if (drive.Success)
+                    tn.SendResponse(drive.Groups[1].Value, true);
+                this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("chdir " + logging_dir + CRLF); }));
+                tn.SendResponse("chdir " + logging_dir, true);
+                tn.WaitForString(loginText);
+                this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("mkdir " + logFolder + CRLF); }));
+                tn.SendResponse("mkdir " + logFolder, true);
+                tn.WaitForString(loginText);
+                // The target path has the form dir\folder\, matching the folder created just above.
+                tn.SendResponse("get_config.pl " + logging_dir + "\\" + logFolder + "\\",true);
+                // The wait is capped at 15 so a config script that never answers does not hang the
+                // thread.
+                tn.WaitForRegEx("DONE|FAIL",15);
+                this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connection established." + CRLF); }));
+                this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("TTI Logging READY" + CRLF); }));
+
                 while (!atten_script_ended)
                 {
                     // Each capture is triggered by iperf_ready_c going true. The 10 ms poll keeps
@@ -149,6 +151,7 @@ namespace iRunner
             }
             catch (Exception)
             {
+                tn.Close();
                 atten_script_ended = true;
             }
             log_service_thread[selectedObject] = false;
@@ -215,10 +218,9 @@ namespace iRunner
                 }
                 catch (Exception e)
                 {
-                    // splitted is the first screen read before the inner loop. It is echoed as the
-                    // last known output before the error text. On an empty screen its length is 0
-                    // and this index throws.
-                    this.Invoke((MethodInvoker)(() => { ClientTextBox.Paste(splitted[splitted.Length-1] + CRLF); }));
+                    // splitted is the first screen read before the inner loop. Its last line, if it
+                    // has one, is echoed as the last known output before the error text.
+                    if (splitted.Length > 0) this.Invoke((MethodInvoker)(() => { ClientTextBox.Paste(splitted[splitted.Length-1] + CRLF); }));
                     this.Invoke((MethodInvoker)(() => { ClientTextBox.Paste(e.Message + CRLF); }));
                     atten_script_ended = true;
                     return;
@@ -328,7 +330,7 @@ namespace iRunner
                 }
                 catch (Exception e)
                 {
-                    this.Invoke((MethodInvoker)(() => { ClientTextBox.Paste(splitted[splitted.Length - 1] + CRLF); }));
+                    if (splitted.Length > 0) this.Invoke((MethodInvoker)(() => { ClientTextBox.Paste(splitted[splitted.Length - 1] + CRLF); }));
                     this.Invoke((MethodInvoker)(() => { ClientTextBox.Paste(e.Message + CRLF); }));
                     atten_script_ended = true;
                     return;
@@ -403,7 +405,7 @@ namespace iRunner
             {
                 // initial_splitter holds the last processed screen, and its final line is shown as
                 // context before the error.
-                this.Invoke((MethodInvoker)(() => { ServerTextBox.Paste(initial_splitter[initial_splitter.Length - 1] + CRLF); }));
+                if (initial_splitter.Length > 0) this.Invoke((MethodInvoker)(() => { ServerTextBox.Paste(initial_splitter[initial_splitter.Length - 1] + CRLF); }));
                 this.Invoke((MethodInvoker)(() => { ServerTextBox.Paste(e.Message + CRLF); }));
                 atten_script_ended = true;
                 return;
@@ -473,7 +475,7 @@ namespace iRunner
             }
             catch (Exception e)
             {
-                this.Invoke((MethodInvoker)(() => { ServerTextBox.Paste(initial_splitter[initial_splitter.Length - 1] + CRLF); }));
+                if (initial_splitter.Length > 0) this.Invoke((MethodInvoker)(() => { ServerTextBox.Paste(initial_splitter[initial_splitter.Length - 1] + CRLF); }));
                 this.Invoke((MethodInvoker)(() => { ServerTextBox.Paste(e.Message + CRLF); }));
                 atten_script_ended = true;
                 return;

@@ -714,11 +714,12 @@ namespace iRunner
         /// </summary>
         public void readIprConfig()
         {
+            StreamReader SR = null;
             try
             {
                 string line;
                 Match m;
-                StreamReader SR = new StreamReader(iRunnerConfigFile);
+                SR = new StreamReader(iRunnerConfigFile);
                 int psNodeCounter = 0;
                 while ((line = SR.ReadLine()) != null)
                 {
@@ -779,6 +780,7 @@ namespace iRunner
             }
             catch (System.Exception e)
             {
+                if (SR != null) SR.Close();
                 MessageBox.Show("Error: readIPRConfig()" + e.Message.ToString());
             }
         }

@@ -56,6 +56,9 @@ namespace iRunner.Tests
                 Assert.Equal("command*close\r\n", File.ReadAllText(Path.Combine(Ws1, "C", "qxdm_ctrl.txt")));
                 Assert.Contains("eNB configuration read", File.ReadAllText(Path.Combine(run, "enb_config.txt")));
                 Assert.Contains("eNB logging started into D:\\" + folder + "\\", File.ReadAllText(Path.Combine(run, "enb_log.txt")));
+                // The eNB set-up scripts' results, each shown ahead of the next script.
+                Assert.Contains("DONEenable_rnd_ports.pl", log);
+                Assert.Contains("DONEC:\\MYLOG\\TCSB\\ddragon.pl", log);
                 Assert.Contains("Licence refused", log);
                 Assert.Contains("TSHARK THREAD EXIT", log);
                 Assert.Contains("TTI Logging THREAD EXIT", log);
@@ -101,6 +104,22 @@ namespace iRunner.Tests
                 Assert.True(b.Get<Button>("button1").Enabled);
                 string run = Path.Combine(Ws1, "D", LogFolder(b));
                 Assert.False(Directory.Exists(run) && Directory.GetFiles(run, "*.pcap").Any(), "a capture was made");
+            }
+        }
+
+        [Fact]
+        public void A_TTI_logging_PC_timeout_that_is_not_a_number_ends_the_run_with_its_login_error()
+        {
+            using (Bench b = new Bench())
+            {
+                b.Edit("Host.config", t => t.Replace("log_node=tti1,127.0.0.19,win,winpw,Win_TTI,10", "log_node=tti1,127.0.0.19,win,winpw,Win_TTI,ten"));
+                b.AddCase("logging.txt", "logging.txt");
+                b.Start();
+                b.Queue("logging.txt");
+                b.RunToEnd();
+
+                Assert.Contains("TTI Logging TELNET LOGIN ERROR", b.Log);
+                Assert.True(b.Get<Button>("button1").Enabled);
             }
         }
     }

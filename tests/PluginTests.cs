@@ -58,6 +58,27 @@ namespace iRunner.Tests
         }
 
         [Fact]
+        public void A_plugin_UE_on_a_Linux_host_of_its_own_gets_its_address_after_the_UE_check_and_runs()
+        {
+            using (Bench b = new Bench())
+            {
+                // A second Linux UE PC (the epc_lin stand-in): only the plug-in lookup finds its address.
+                b.Edit("Host.config", t => t + "ue_pc_node=ue_lin2,127.0.0.12,lin,linpw,Lin,(?<=inet\\saddr:)\\d+\\.\\d+\\.\\d+\\.\\d+,10,nps1,5\n");
+                b.AddCase("plugins.txt", "plugins.txt", t => new Regex("plug_data_server_host_name=ue_lin").Replace(t, "plug_data_server_host_name=ue_lin2", 1));
+                b.Start();
+                b.Get<CheckBox>("UploadTestLogsCheckBox").Checked = false;
+                b.Queue("plugins.txt");
+
+                b.RunToEnd(150);
+
+                Assert.Contains("SECOND UE_CHECK DONE", b.Log);
+                Assert.Contains("UE_IP= 127.0.0.1", b.Log);
+                Assert.Equal(new[] { "Done" }, b.Statuses);
+                Assert.Contains(" Set:10", b.Read("Server1.txt"));
+            }
+        }
+
+        [Fact]
         public void A_plugin_client_host_that_refuses_the_login_ends_the_run_with_its_error()
         {
             using (Bench b = new Bench())

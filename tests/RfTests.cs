@@ -190,6 +190,44 @@ namespace iRunner.Tests
         }
 
         [Fact]
+        public void Attenuator_max_that_is_not_a_number_parks_no_port_and_the_sweeps_run()
+        {
+            Send("127.0.0.16", 3002, "attn 1 1", "attn 2 2", "attn 8 8");
+            Send("127.0.0.15", 3001, "sA1 7", "sA3 5", "sA32 1");
+            using (Bench b = new Bench())
+            {
+                b.AddCase("afx.txt", "afx.txt", t => t.Replace("afx_att_max=60", "afx_att_max=none"));
+                b.AddCase("jfw.txt", "jfw.txt", t => t.Replace("atten_max=127", "atten_max=none"));
+                b.Start();
+                b.Queue("afx.txt");
+                b.Queue("jfw.txt");
+                b.RunToEnd(150);
+
+                Assert.Equal(new[] { "Done", "Done" }, b.Statuses);
+                // The listed ports end at the start of their sweep, the others keep their values.
+                Assert.Equal(new[] { "5", "2", "8" }, new[] { "1", "2", "8" }.Select(p => Ports("afx1")[p]).ToArray());
+                Assert.Equal(new[] { "0", "5", "1" }, new[] { "A1", "A3", "A32" }.Select(p => Ports("jfw1")[p]).ToArray());
+            }
+        }
+
+        [Fact]
+        public void Azm_fader_timeout_that_is_not_a_number_ends_the_run_with_the_login_error()
+        {
+            using (Bench b = new Bench())
+            {
+                b.Edit("Host.config", t => t.Replace("azm_fader_node=azm1,127.0.0.17,win,winpw,10", "azm_fader_node=azm1,127.0.0.17,win,winpw,ten"));
+                b.AddCase("azm.txt", "azm.txt", t => Regex.Replace(t, "fader_(profile|calibration_script)=.*\n", ""));
+                b.Start();
+                b.Queue("azm.txt");
+                b.RunToEnd();
+
+                Assert.Contains("AZM TELNET LOGIN ERROR", b.Log);
+                Assert.Contains("AZIMUTH THREAD EXIT", b.Log);
+                Assert.True(b.Get<Button>("button1").Enabled, "Run is not enabled again");
+            }
+        }
+
+        [Fact]
         public void Jfw_without_a_listener_ends_the_run_with_a_login_error()
         {
             using (Bench b = new Bench())
