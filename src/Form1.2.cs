@@ -403,10 +403,10 @@ namespace iRunner
                 MethodInvoker m2 = null;
                 bool waitForOpenSlot;
                 waitForOpenSlot = true;
-                int openHostSlot;
 
                 try
                 {
+                    int openHostSlot;
 
                         // Each Windows host has a counter in winHostHash that is only touched
                         // while mymutex is held. The loop waits in 50 ms steps while the counter
@@ -469,14 +469,7 @@ namespace iRunner
                     };
                     this.Invoke(m2);
                     // A slot taken above is given back, as after a login.
-                    if (!waitForOpenSlot)
-                    {
-                        mymutex.WaitOne();
-                        openHostSlot = (int)winHostHash[host];
-                        winHostHash.Remove(host);
-                        winHostHash.Add(host, --openHostSlot);
-                        mymutex.ReleaseMutex();
-                    }
+                    if (!waitForOpenSlot) giveBackHostSlot(host);
                     atten_script_ended = true;
                     return;
                 }

@@ -887,9 +887,9 @@ namespace iRunner
 					if (plug_session_ue_host_type_list[i] == "Win")
 					{
 						bool aRun = true;
-						int aC;
 						try
 						{
+						  	int aC;
 				            // Connections per Windows host are limited by a shared counter under
 				            // mymutex. Once the count is above maxTelnetPreloginSessions, the
 				            // thread polls every 50 ms. The cast throws if the host was never
@@ -932,14 +932,7 @@ namespace iRunner
 								this.Invoke((MethodInvoker)delegate		{
 									textBox5.Paste(CRLF+"EXCEPTION: Telnet Sync Error: get_plugin_UE_IP()");
 								} );
-							if (!aRun)
-							{
-								mymutex.WaitOne();
-								aC = (int)winHostHash[plug_session_ue_host_ip_list[i]];
-								winHostHash.Remove(plug_session_ue_host_ip_list[i]);
-								winHostHash.Add(plug_session_ue_host_ip_list[i], --aC);
-								mymutex.ReleaseMutex();
-							}
+							if (!aRun) giveBackHostSlot(plug_session_ue_host_ip_list[i]);
 							tn.Close();
 							uepl_Ready=false;
                             this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"GET_PLUGIN_UE_IP THREAD EXIT ");} );

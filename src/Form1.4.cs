@@ -704,9 +704,9 @@ namespace iRunner
                    // while the count is above maxTelnetPreloginSessions, then increments it
                    // under mymutex.
                    bool busy=true;
-                   int sess_curr;
 		  	   try
                    {
+				int sess_curr;
 					while(busy){
 						mymutex.WaitOne();
 						sess_curr=(int)winHostHash[host];
@@ -750,13 +750,7 @@ namespace iRunner
                             	 
                    	   }));
                        // A slot taken above is given back, as after a login.
-                       if(!busy){
-                           mymutex.WaitOne();
-                           sess_curr=(int)winHostHash[host];
-                           winHostHash.Remove(host);
-                           winHostHash.Add(host,--sess_curr);
-                           mymutex.ReleaseMutex();
-                       }
+                       if(!busy) giveBackHostSlot(host);
                        tn.Close();
                        // A connection failure ends the attenuator script as well as this thread.
                        atten_script_ended = true;
@@ -810,6 +804,22 @@ namespace iRunner
                 {
                     textBox5.Paste(CRLF + "GET_UE_IP THREAD EXIT ");
                 }));
+        }
+
+        /// <summary>
+        /// Gives back a login slot that a Windows host's count in winHostHash holds, under
+        /// mymutex. The count is never taken below 0.
+        /// </summary>
+        public static void giveBackHostSlot(string host)
+        {
+            mymutex.WaitOne();
+            int sessions = (int)winHostHash[host];
+            if (sessions > 0)
+            {
+                winHostHash.Remove(host);
+                winHostHash.Add(host, sessions - 1);
+            }
+            mymutex.ReleaseMutex();
         }
 
         //*****************************************************************************

@@ -629,14 +629,7 @@ namespace iRunner
                         ServerTextBox.Paste(CRLF + "EXCEPTION: Telnet Sync Error: univServer()");
                     }));
                     // A slot taken above is given back, as after a login.
-                    if (!waiting)
-                    {
-                        mymutex.WaitOne();
-                        sessions = (int)winHostHash[data_server_host];
-                        winHostHash.Remove(data_server_host);
-                        winHostHash.Add(data_server_host, sessions - 1);
-                        mymutex.ReleaseMutex();
-                    }
+                    if (!waiting) giveBackHostSlot(data_server_host);
                     tn.Close();
                     // Setting atten_script_ended tells the other loops in this run to stop.
                     atten_script_ended = true;

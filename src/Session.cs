@@ -372,15 +372,7 @@ namespace iRunner
             {
                 // The slot is given back whether or not the login worked.
                 if (type == "Win")
-                {
-                    Form1.mymutex.WaitOne();
-                    if ((sessions = (int)Form1.winHostHash[host]) > 0)
-                    {
-                        Form1.winHostHash.Remove(host);
-                        Form1.winHostHash.Add(host, sessions - 1);
-                    }
-                    Form1.mymutex.ReleaseMutex();
-                }
+                    Form1.giveBackHostSlot(host);
             }
 
             show(pane, CRLF + tn.VirtualScreen.Hardcopy().TrimEnd());
