@@ -247,10 +247,10 @@ namespace iRunner
 
             // Direction comes from comparing start and stop, and att_step is always used as a
             // magnitude. Start 0, stop 10, step 2 visits 0, 2, 4, 6, 8, 10. Start 30, stop 20,
-            // step 5 visits 30, 25, 20.
+            // step 5 visits 30, 25, 20. Each step is rounded, so 0.1 steps reach a stop of 0.3.
             if (att_stop >= att_start)  // increment in steps until stop
             {
-                for (double x = att_start; x <= att_stop && !atten_script_ended; x += att_step)
+                for (double x = att_start; x <= att_stop && !atten_script_ended; x = Math.Round(x + att_step, 10))
                 {
                     String myatten = (x).ToString();
                     this.Invoke((MethodInvoker)delegate { progressCalc((int)att_start, (int)att_stop, (int)x); });
@@ -281,7 +281,7 @@ namespace iRunner
             }
             else
             {
-                for (double x = att_start; x >= att_stop && !atten_script_ended; x -= att_step)
+                for (double x = att_start; x >= att_stop && !atten_script_ended; x = Math.Round(x - att_step, 10))
                 {
                     String myatten = (x).ToString();
                     this.Invoke((MethodInvoker)delegate { progressCalc((int)att_start, (int)att_stop, (int)x); });

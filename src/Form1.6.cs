@@ -188,10 +188,9 @@ namespace iRunner
                 // step is always given as a positive amount.
                 if (istart <= istop)
                 {
-                    // Stepping a double can add up error, for example 0.1 steps reaching
-                    // 0.30000000000000004. That breaks the string match on Atten and can skip the
-                    // last value before istop.
-                    for (double atten = istart; atten <= istop; atten += istep)
+                    // Each step is rounded, as the AFX sweep rounds it, so 0.1 steps reach 0.3 and
+                    // not 0.30000000000000004, which would skip the last value before istop.
+                    for (double atten = istart; atten <= istop; atten = Math.Round(atten + istep, 10))
                     {
                         Atten = Convert.ToString(atten);
 
@@ -308,7 +307,7 @@ namespace iRunner
                 {/* gen up to down atten , ex: -110 ~ -60 */
                     // Descending sweep, for example from -60 down to -110 with istop below istart.
                     // The body mirrors the ascending branch, so any change must be made in both.
-                    for (double atten = istart; atten >= istop; atten -= istep)
+                    for (double atten = istart; atten >= istop; atten = Math.Round(atten - istep, 10))
                     {
                         Atten = Convert.ToString(atten);
 
