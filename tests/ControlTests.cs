@@ -31,10 +31,13 @@ namespace iRunner.Tests
             b.Get<CheckBox>("UploadTestLogsCheckBox").Checked = false;
         }
 
-        /// <summary>The iperf client commands the program shows in the Monitor's client pane (not the host's echo of them).</summary>
+        /// <summary>
+        /// The iperf client commands the program shows in the Monitor's client pane and sends once
+        /// the RF is ready (not the host's echo of them, nor the next one it shows as the run ends).
+        /// </summary>
         static string[] Commands(Bench b)
         {
-            return Regex.Matches(b.Monitor.textMon1.Text, @"(?m)^iperf -c [^\r\n]*").Cast<Match>().Select(m => m.Value).ToArray();
+            return Regex.Matches(b.Monitor.textMon1.Text, @"(?m)^iperf -c [^\r\n]*(?=\r?\nRF Ready)").Cast<Match>().Select(m => m.Value).ToArray();
         }
 
 
