@@ -446,14 +446,7 @@ namespace iRunner
 
                     // The slot is returned once login is finished, whether it succeeded or not.
                     // The check against 0 keeps the counter from going negative.
-                    mymutex.WaitOne();
-                    openHostSlot = (int)winHostHash[host];
-                    if (openHostSlot > 0)
-                    {
-                        winHostHash.Remove(host);
-                        winHostHash.Add(host, --openHostSlot);
-                    }
-                    mymutex.ReleaseMutex();
+                    giveBackHostSlot(host);
 
 
 

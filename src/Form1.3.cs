@@ -918,14 +918,7 @@ namespace iRunner
 
 								status = plugin_telnet_ue(tn, i);
 							// The slot is given back after login, or in the catch below.
-							mymutex.WaitOne();
-							aC = (int)winHostHash[plug_session_ue_host_ip_list[i]];
-							if (aC > 0)
-							{
-								winHostHash.Remove(plug_session_ue_host_ip_list[i]);
-								winHostHash.Add(plug_session_ue_host_ip_list[i], --aC);
-							}
-							mymutex.ReleaseMutex();
+							giveBackHostSlot(plug_session_ue_host_ip_list[i]);
 						}
 						catch
 						{

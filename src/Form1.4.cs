@@ -731,14 +731,8 @@ namespace iRunner
                            }));
 
 		  	   		ue_pass=telnet_ue(tn,prompt);
-                        mymutex.WaitOne();
-					sess_curr=(int)winHostHash[host];
 					// The count is decremented only while positive, so it never goes below zero.
-					if(sess_curr>0){
-						winHostHash.Remove(host);
-						winHostHash.Add(host,--sess_curr);
-					}
-					mymutex.ReleaseMutex();
+					giveBackHostSlot(host);
 		  	   }
 		  	   catch(Exception e)
                    {

@@ -613,13 +613,7 @@ namespace iRunner
 
                     // The slot is given back after login whether or not it worked. The count is
                     // never taken below 0.
-                    mymutex.WaitOne();
-                    if ((sessions = (int)winHostHash[data_server_host]) > 0)
-                    {
-                        winHostHash.Remove(data_server_host);
-                        winHostHash.Add(data_server_host, sessions - 1);
-                    }
-                    mymutex.ReleaseMutex();
+                    giveBackHostSlot(data_server_host);
                 }
                 catch
                 {
