@@ -9,12 +9,12 @@ namespace iRunner
     {
         public void telnetTTILogging(Object args)
         {
-            int selectedObject = (int)args;
-            string host = log_service_host[selectedObject];
-            string login = log_service_host_login[selectedObject];
-            string password = log_service_host_password[selectedObject];
-            string logging_dir = log_service_dir[selectedObject];
-            string script = log_service_script[selectedObject];
+            int index = (int)args;
+            string host = log_service_host[index];
+            string login = log_service_host_login[index];
+            string password = log_service_host_password[index];
+            string logging_dir = log_service_dir[index];
+            string script = log_service_script[index];
             string core = "";
             string logging_duration = "";
             string logging_delay = "";
@@ -22,7 +22,7 @@ namespace iRunner
             // The arguments must contain "Core:a,b", then "Duration:n", then "Delay:n" in that
             // order. If they do not match, all three stay empty and int.Parse of the delay throws
             // inside the loop.
-            Match matchArguments = System.Text.RegularExpressions.Regex.Match(log_service_arguments[selectedObject], "Core:(\\d+,\\d+).*?Duration:(\\d+).*?Delay:(\\d+)");
+            Match matchArguments = System.Text.RegularExpressions.Regex.Match(log_service_arguments[index], "Core:(\\d+,\\d+).*?Duration:(\\d+).*?Delay:(\\d+)");
             if (matchArguments.Success)
             {
                 core = matchArguments.Groups[1].Value;
@@ -37,14 +37,14 @@ namespace iRunner
             String controlC = "\x0003";
             // The flag is set before connecting and cleared on every exit path, so others can see
             // that a logging thread exists for this host.
-            log_service_thread[selectedObject] = true;
+            log_service_thread[index] = true;
             this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Start Windows telnet" + CRLF); }));
             this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connect..."  + CRLF); }));
             Terminal tn = null;
 
             try
             {
-                tn = new Terminal(host, 23, (int.Parse(log_service_terminal_timeout[selectedObject])), 80, 40);
+                tn = new Terminal(host, 23, (int.Parse(log_service_terminal_timeout[index])), 80, 40);
                 tn.Connect();
                 this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connected..." + CRLF); }));
                 // wait for the login prompt and enter the login id
@@ -70,7 +70,7 @@ namespace iRunner
                     // atten_script_ended.
                     tn.Close();
                     atten_script_ended = true;
-                    log_service_thread[selectedObject] = false;
+                    log_service_thread[index] = false;
                     return;
                 }
                 this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Login PASSED" + CRLF); }));
@@ -85,7 +85,7 @@ namespace iRunner
                 }));
                 if (tn != null) tn.Close();
                 atten_script_ended = true;
-                log_service_thread[selectedObject] = false;
+                log_service_thread[index] = false;
                 return;
             }
             try
@@ -154,7 +154,7 @@ namespace iRunner
                 tn.Close();
                 atten_script_ended = true;
             }
-            log_service_thread[selectedObject] = false;
+            log_service_thread[index] = false;
         }
 
         private void calibClientLin(Terminal tn)

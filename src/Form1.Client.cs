@@ -365,7 +365,7 @@ namespace iRunner
 
         public void univClient()
         {
-            int wsTelnetSessionTimeout=30;
+            int screenHeight=30;
 
             #region Start Client Telnet (LINUX ONLY)
 
@@ -379,14 +379,14 @@ namespace iRunner
                     timer1.Enabled=false;
             }));
 
-            wsTelnetSessionTimeout = 30;
-            // Windows clients get a shorter session timeout value (10) than Linux clients (30).
+            screenHeight = 30;
+            // Windows clients get a shorter virtual screen (10 rows) than Linux clients (30).
             if (data_client_host_type == "Win")
             {
-                wsTelnetSessionTimeout = 10;
+                screenHeight = 10;
             }
 
-            tn = new Terminal(host, 23, Int32.Parse(term_client_timeout), 80, wsTelnetSessionTimeout);
+            tn = new Terminal(host, 23, Int32.Parse(term_client_timeout), 80, screenHeight);
 
             #endregion
 
@@ -748,13 +748,13 @@ namespace iRunner
                         break;
                 }
 
-                MethodInvoker miPingError = null;
-                if (miPingError == null)
-                    miPingError = delegate()
+                MethodInvoker miUeIp = null;
+                if (miUeIp == null)
+                    miUeIp = delegate()
                     {
                         ClientTextBox.Paste(CRLF + "UE_IP:" + data_ue_endpoint_ip);
                     };
-                this.Invoke(miPingError);
+                this.Invoke(miUeIp);
 
             }
 
@@ -771,12 +771,12 @@ namespace iRunner
 
             string client_command_prompt = "$", iperf_ue_command, output_str = "";
             string[] output;
-            MethodInvoker miServerToClientTTT ;
+            MethodInvoker miEnableStop ;
              
-            MethodInvoker miServerToClient = null;
+            MethodInvoker miIperfRunning = null;
             MethodInvoker miErrorOutput = null;
-            MethodInvoker miCleanScreen = null;
-            MethodInvoker miTimeoutOutput = null;
+            MethodInvoker miClientLine = null;
+            MethodInvoker miIperfStop = null;
             MethodInvoker miRfReady = null;
             MethodInvoker miTimerStop = null;
 
@@ -843,12 +843,12 @@ namespace iRunner
                 this.Invoke(miRfReady);
 
                 tn.SendResponse(iperf_string, true);
-                if (miServerToClient == null)
-                    miServerToClient = delegate()
+                if (miIperfRunning == null)
+                    miIperfRunning = delegate()
                     {
                         iClientLabel.Text = "IPERF Running";
                     };
-                this.Invoke(miServerToClient);
+                this.Invoke(miIperfRunning);
 
                 // Setting this flag is what starts the packet capture loop in telnetWinWS.
                 // Clearing it stops that capture.
@@ -902,12 +902,12 @@ namespace iRunner
                     {
                             if (atten_script_ended) return;
                             
-                            miServerToClientTTT = delegate()
+                            miEnableStop = delegate()
                             {
                                 //Must Nuke if it is hung  Get Engr. Buttong Required
                                 button1.Enabled = true;
                             };
-                            this.Invoke(miServerToClientTTT);
+                            this.Invoke(miEnableStop);
  
                             tn.WaitForChangedScreen();
 
@@ -947,12 +947,12 @@ namespace iRunner
                             {
                                 client_log_string = output[j];
 
-                                miCleanScreen = delegate()
+                                miClientLine = delegate()
                                 {
 
                                     ClientTextBox.Paste(CRLF + client_log_string);
 
-                                }; this.Invoke(miCleanScreen);
+                                }; this.Invoke(miClientLine);
 
                                 // This matches an iperf interval such as "0.0- 30.0", giving start
                                 // 0 and end 30. If that span is at least half of data_duration
@@ -979,14 +979,14 @@ namespace iRunner
                                         tn.SendResponse(CTRLC, false);
                                         tn.WaitForString(client_command_prompt);
 
-                                        if (miTimeoutOutput == null)
-                                            miTimeoutOutput = delegate()
+                                        if (miIperfStop == null)
+                                            miIperfStop = delegate()
                                             {
                                                 ClientTextBox.Paste(CRLF + "IPERF STOP");
                                                 iClientLabel.Text = "IPERF Stop";
                                                 iClientLabel.Update();
                                             };
-                                        this.Invoke(miTimeoutOutput);
+                                        this.Invoke(miIperfStop);
 
                                         // Clearing iperf_ready_c ends the wait loop and tells
                                         // telnetWinWS to stop its capture. Clearing iperf_ready_s

@@ -675,12 +675,12 @@ namespace iRunner
 
         /// <summary>
         /// Logs into the data host for the current direction (the server for "dl", otherwise the
-        /// client) and reads the UE IP into data_ue_endpoint_ip. Windows hosts use "&gt;" and 20,
-        /// Linux hosts use "$" and 40.
+        /// client) and reads the UE IP into data_ue_endpoint_ip. Windows hosts use "&gt;" and a
+        /// screen of 20 rows, Linux hosts "$" and 40.
         /// </summary>
         public void get_UE_IP()
         {
-            int Tout = 20;
+            int screenHeight = 20;
             ue_Ready = false;
 		string prompt;
             string timeout;
@@ -689,13 +689,13 @@ namespace iRunner
             if (data_direction == "dl"){host = data_server_host; timeout=term_server_timeout;host_type=data_server_host_type;}
 	else{ host = data_client_host; timeout=term_client_timeout;host_type=data_client_host_type;}
             
-            if (host_type == "Win") { prompt = ">"; Tout = 20; } else { prompt = "$"; Tout = 40; }
+            if (host_type == "Win") { prompt = ">"; screenHeight = 20; } else { prompt = "$"; screenHeight = 40; }
 
             this.Invoke(new MethodInvoker(
                 delegate()
                 {
                 }));
-            Terminal tn = new Terminal(host, 23, int.Parse(timeout), 80, Tout);
+            Terminal tn = new Terminal(host, 23, int.Parse(timeout), 80, screenHeight);
             bool ue_pass=false;
 
             if (host_type == "Win")

@@ -1035,12 +1035,12 @@ namespace iRunner
             // at last, show debriefling ...
             var splitted1 = Response.Split(new[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
-            MethodInvoker hg = null;
+            MethodInvoker showLine = null;
             for (int i = 0; i < splitted1.Length; i++)
             {
                 server_log_string = splitted1[i];
-                if(hg == null)    hg = new MethodInvoker(() => ServerTextBox.AppendText(server_log_string));
-                this.Invoke(hg);
+                if(showLine == null)    showLine = new MethodInvoker(() => ServerTextBox.AppendText(server_log_string));
+                this.Invoke(showLine);
             }
 
             return;

@@ -101,7 +101,7 @@ namespace iRunner
             tn.WaitForString	(csec);
 
 			// Starts as an empty array, so on the first screen no line counts as already logged.
-			string[] oldstsplt = "".Split(new string[] {"\n"}, StringSplitOptions.RemoveEmptyEntries);
+			string[] previous = "".Split(new string[] {"\n"}, StringSplitOptions.RemoveEmptyEntries);
 
 
 			this.Invoke((MethodInvoker)delegate	{
@@ -119,7 +119,7 @@ namespace iRunner
 			{
 				while (iperf_ready_c)
 				{
-					String[] stsplt;
+					String[] splitted;
 					if (atten_script_ended)
 						return;
 
@@ -164,38 +164,38 @@ namespace iRunner
 
 
 					response = tn.VirtualScreen.Hardcopy();
-					stsplt =  response.Split(new string[] {"\n"}, StringSplitOptions.RemoveEmptyEntries);
+					splitted =  response.Split(new string[] {"\n"}, StringSplitOptions.RemoveEmptyEntries);
 
 					MethodInvoker DataLog = null;
 
-					for (int i = 0; i < stsplt.Length; i++) 
+					for (int i = 0; i < splitted.Length; i++) 
 					{
 						// Matches interval lines such as "[  3]  0.0- 1.0 sec". Groups 1 and 2 are
 						// the interval start and end used to detect duplicates.
-						reg = Regex.Match(stsplt[i],@"^\[.*?(\d+.\d+)-\s?(\d+.\d+)");						
+						reg = Regex.Match(splitted[i],@"^\[.*?(\d+.\d+)-\s?(\d+.\d+)");						
 						if (reg.Success)
 						{
-							bool mflg = false;
+							bool seen = false;
 							// The whole screen is re-read on every change. A line is skipped if
 							// the same text with the same interval was on the previous screen, so
 							// each report is logged only once.
-							for (int ii=0; ii < oldstsplt.Length; ii++)
+							for (int ii=0; ii < previous.Length; ii++)
 							{
-								Match regold = Regex.Match(oldstsplt[ii],@"(\d+.\d+)-\s?(\d+.\d+)");
-								if ((oldstsplt[ii] == stsplt[i]) &&
+								Match regold = Regex.Match(previous[ii],@"(\d+.\d+)-\s?(\d+.\d+)");
+								if ((previous[ii] == splitted[i]) &&
 									((reg.Groups[1].Value == regold.Groups[1].Value)&&
 									(reg.Groups[2].Value == regold.Groups[2].Value)) )
 								{
-									mflg = true;
+									seen = true;
 									break;
 								}
 							}
 							// Only lines ending in "sec" are logged. This leaves out partial lines
 							// that are still being written.
-							reg = Regex.Match(stsplt[i],@"(\d+.\d+)-\s?(\d+.\d+).*sec\s*$");
-							if (!mflg && reg.Success)
+							reg = Regex.Match(splitted[i],@"(\d+.\d+)-\s?(\d+.\d+).*sec\s*$");
+							if (!seen && reg.Success)
 							{
-								client_log_string = stsplt[i];
+								client_log_string = splitted[i];
 								// The delegate is created once and reads client_log_string when it
 								// is invoked. Invoke is synchronous, so each call logs the line
 								// that was just set.
@@ -207,7 +207,7 @@ namespace iRunner
 								this.Invoke(DataLog);
 
 							   // ver 0.9.2.2
-								reg = Regex.Match(stsplt[i],@"(\d+\.\d+)-\s?(\d+\.\d+)");
+								reg = Regex.Match(splitted[i],@"(\d+\.\d+)-\s?(\d+\.\d+)");
 
 								// A stricter match with literal dots is used to parse the numbers.
 								// iperf's times are read with the invariant culture.
@@ -263,7 +263,7 @@ namespace iRunner
 					}
 					// Saves this screen as the reference for duplicate detection on the next
 					// change.
-					oldstsplt = stsplt;
+					previous = splitted;
 
 				}
 		    }
@@ -673,13 +673,13 @@ namespace iRunner
 				//ver 0.9.1.1.0
 				for (ra = 1; ra<33; ra++)
 				{
-					string erette = "A"+ra.ToString();
-					bool epd_skip_setting = false;
-					for (int epd=0; epd < atten_ports_arr.Length; epd++ )
+					string portName = "A"+ra.ToString();
+					bool used = false;
+					for (int p=0; p < atten_ports_arr.Length; p++ )
 					{
-						if (atten_ports_arr[epd] == erette) epd_skip_setting = true;
+						if (atten_ports_arr[p] == portName) used = true;
 					}
-					if ((epd_skip_setting == false) && UInt16.TryParse(atten_max, out UInt16 max) && (max < 1000))
+					if ((used == false) && UInt16.TryParse(atten_max, out UInt16 max) && (max < 1000))
 					{
 						setAttenInit(ra,atten_max, jfw);
                         // verion 0.9.2.2.0 JFW bug fix sync problem
@@ -838,8 +838,8 @@ namespace iRunner
 		//ver 0.9.1
 		public void get_plugin_UE_IP()
 		{
-			int currentTolnetTO;
-			int preLoginTolnetTO;
+			int screenHeight;
+			int preLoginTelnetTimeout;
 			
 			// With no plug-in sessions there is nothing to check, so the ready flag is set at
 			// once.
@@ -852,8 +852,8 @@ namespace iRunner
 			Terminal tn;
 			bool status;
 
-			currentTolnetTO = 20;
-			preLoginTolnetTO = 30;
+			screenHeight = 20;
+			preLoginTelnetTimeout = 30;
 
 			uepl_Ready=false;
             for (int i = 0; i < plugSessionCounter; i++)
@@ -878,7 +878,7 @@ namespace iRunner
 				{
                 this.Invoke((MethodInvoker)delegate		{
 					textBox5.Paste("Begin Connecting...");} );
-					tn = new Terminal(plug_session_ue_host_ip_list[i], 23, preLoginTolnetTO, 80, currentTolnetTO);
+					tn = new Terminal(plug_session_ue_host_ip_list[i], 23, preLoginTelnetTimeout, 80, screenHeight);
 					try
 					{
 
@@ -886,19 +886,19 @@ namespace iRunner
 
 					if (plug_session_ue_host_type_list[i] == "Win")
 					{
-						bool aRun = true;
+						bool waitForOpenSlot = true;
 						try
 						{
-						  	int aC;
+						  	int openHostSlot;
 				            // Connections per Windows host are limited by a shared counter under
 				            // mymutex. Once the count is above maxTelnetPreloginSessions, the
 				            // thread polls every 50 ms. The cast throws if the host was never
 				            // hashed.
-				            while (aRun)
+				            while (waitForOpenSlot)
 				            {
                                 mymutex.WaitOne();
-                                aC = (int)winHostHash[plug_session_ue_host_ip_list[i]];
-					            if (aC > maxTelnetPreloginSessions)
+                                openHostSlot = (int)winHostHash[plug_session_ue_host_ip_list[i]];
+					            if (openHostSlot > maxTelnetPreloginSessions)
 					            {
 						            mymutex.ReleaseMutex();
 						            Thread.Sleep(50);
@@ -906,9 +906,9 @@ namespace iRunner
 					            else
 					            {
 						            winHostHash.Remove(plug_session_ue_host_ip_list[i]);
-						            winHostHash.Add(plug_session_ue_host_ip_list[i], ++aC);
+						            winHostHash.Add(plug_session_ue_host_ip_list[i], ++openHostSlot);
 						            mymutex.ReleaseMutex();
-						            aRun = false;
+						            waitForOpenSlot = false;
 					            }
 				            }
 						  
@@ -925,7 +925,7 @@ namespace iRunner
 								this.Invoke((MethodInvoker)delegate		{
 									textBox5.Paste(CRLF+"EXCEPTION: Telnet Sync Error: get_plugin_UE_IP()");
 								} );
-							if (!aRun) giveBackHostSlot(plug_session_ue_host_ip_list[i]);
+							if (!waitForOpenSlot) giveBackHostSlot(plug_session_ue_host_ip_list[i]);
 							tn.Close();
 							uepl_Ready=false;
                             this.Invoke((MethodInvoker)delegate		{textBox5.Paste(CRLF+"GET_PLUGIN_UE_IP THREAD EXIT ");} );

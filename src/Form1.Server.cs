@@ -146,11 +146,11 @@ namespace iRunner
 
             wlog.Write("Att");
 
-            string raw_tput;
+            string direction_column;
             if (data_direction == "dl")
-                raw_tput = "\tDL";
+                direction_column = "\tDL";
             else
-                raw_tput = "\tUL";                                    
+                direction_column = "\tUL";                                    
 
             // The header columns must stay in the same order as the row written for each
             // attenuation below. That order is attenuation, DL total, UL total, main rate "-0",
@@ -160,7 +160,7 @@ namespace iRunner
                 // The main session's rate column is labelled with its own direction and the suffix
                 // "-0". Plug-in sessions are numbered from 1, matching Server1.txt, Server2.txt
                 // and so on.
-                wlog.Write("\tDL"+ "\t" + "UL" + raw_tput + "-0" + "\t" + "Sec");
+                wlog.Write("\tDL"+ "\t" + "UL" + direction_column + "-0" + "\t" + "Sec");
 
                 String data_direction_temp;
 
@@ -177,7 +177,7 @@ namespace iRunner
             }
             else
             {
-                wlog.Write(raw_tput + "\t" + "Sec");
+                wlog.Write(direction_column + "\t" + "Sec");
             }
             wlog.WriteLine("");
 
@@ -251,36 +251,36 @@ namespace iRunner
                         // session of the same direction at this attenuation.
                         if (plug_session_on && plugSessionCounter > 0)
                         {
-                            float n_total = 0, raw_total = 0;
+                            float dl_total = 0, ul_total = 0;
                             if (data_direction == "dl")
-                                n_total = throughput;
+                                dl_total = throughput;
                             else
-                                raw_total = throughput;
+                                ul_total = throughput;
                             // session_list, plug_session_ue_direction_list and plugin_multi_stream
                             // are indexed together. They must have at least session_list.Length
                             // entries.
                             for (int i = 0; i < session_list.Length; i++)
                             {
                                 if (plug_session_ue_direction_list[i] == "dl")
-                                    n_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
+                                    dl_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
                                 else
-                                    raw_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
+                                    ul_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
                             }
 
-                            String strN, strRaw;
-                            strN = "";
-                            strRaw = "";
-                            strN = Convert.ToString(n_total);
+                            String strDl, strUl;
+                            strDl = "";
+                            strUl = "";
+                            strDl = Convert.ToString(dl_total);
 
-                            m = Regex.Match(Convert.ToString(strN), "(\\d+\\.\\d\\d)");
-                            if (m.Success) strN = m.Groups[1].Value;
+                            m = Regex.Match(Convert.ToString(strDl), "(\\d+\\.\\d\\d)");
+                            if (m.Success) strDl = m.Groups[1].Value;
 
-                            strRaw = Convert.ToString(raw_total);
+                            strUl = Convert.ToString(ul_total);
 
-                            m = Regex.Match(Convert.ToString(strRaw), "(\\d+\\.\\d\\d)");
-                            if (m.Success) strRaw = m.Groups[1].Value;
+                            m = Regex.Match(Convert.ToString(strUl), "(\\d+\\.\\d\\d)");
+                            if (m.Success) strUl = m.Groups[1].Value;
 
-                            wlog.Write(Atten + "\t" + strN + "\t" + strRaw + "\t" + finalRate + "\t" + Convert.ToString(quantity));
+                            wlog.Write(Atten + "\t" + strDl + "\t" + strUl + "\t" + finalRate + "\t" + Convert.ToString(quantity));
                         }
                         else
                         {
@@ -347,34 +347,34 @@ namespace iRunner
 
                         if (plug_session_on && plugSessionCounter > 0)
                         {
-                            float n_total = 0, raw_total = 0;
+                            float dl_total = 0, ul_total = 0;
 
                             if (data_direction == "dl")
-                                n_total = throughput;
+                                dl_total = throughput;
                             else
-                                raw_total = throughput;
+                                ul_total = throughput;
                             for (int i = 0; i < session_list.Length; i++)
                             {
                                 if (plug_session_ue_direction_list[i] == "dl")
-                                    n_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
+                                    dl_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
                                 else
-                                    raw_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
+                                    ul_total += pluginPreTputCalculation(tcFolder + "Server" + Convert.ToString(i + 1) + ".txt", plugin_multi_stream[i], atten);
                             }
 
-                            String strN, strRaw;
-                            strN = "";
-                            strRaw = "";
-                            strN = Convert.ToString(n_total);
+                            String strDl, strUl;
+                            strDl = "";
+                            strUl = "";
+                            strDl = Convert.ToString(dl_total);
 
-                            m = Regex.Match(Convert.ToString(strN), "(\\d+\\.\\d\\d)");
-                            if (m.Success) strN = m.Groups[1].Value;
+                            m = Regex.Match(Convert.ToString(strDl), "(\\d+\\.\\d\\d)");
+                            if (m.Success) strDl = m.Groups[1].Value;
 
-                            strRaw = Convert.ToString(raw_total);
+                            strUl = Convert.ToString(ul_total);
 
-                            m = Regex.Match(Convert.ToString(strRaw), "(\\d+\\.\\d\\d)");
-                            if (m.Success) strRaw = m.Groups[1].Value;
+                            m = Regex.Match(Convert.ToString(strUl), "(\\d+\\.\\d\\d)");
+                            if (m.Success) strUl = m.Groups[1].Value;
 
-                            wlog.Write(Atten + "\t" + strN + "\t" + strRaw + "\t" + finalRate + "\t" + Convert.ToString(quantity));                           
+                            wlog.Write(Atten + "\t" + strDl + "\t" + strUl + "\t" + finalRate + "\t" + Convert.ToString(quantity));                           
                         }
                         else
                         {

@@ -269,8 +269,8 @@ namespace iRunner
             int wst_count = winHostStack.Count;
             for (int i = 0; i < wst_count; i++)
             {
-                string winHstR = (string)winHostStack.Pop();
-                if (!winHostHash.ContainsKey(winHstR)) winHostHash.Add(winHstR, 0);
+                string winHost = (string)winHostStack.Pop();
+                if (!winHostHash.ContainsKey(winHost)) winHostHash.Add(winHost, 0);
             }
 
         }
@@ -284,8 +284,8 @@ namespace iRunner
             int ueStackCount = ueStack.Count;
             for (int i = 0; i < ueStackCount; i++)
             {
-                string ueSsR = (string)ueStack.Pop();
-                if (!ueHash.ContainsKey(ueSsR))
+                string ueHost = (string)ueStack.Pop();
+                if (!ueHash.ContainsKey(ueHost))
                 {
                     StreamReader cfgReader = null;
                     try
@@ -302,10 +302,10 @@ namespace iRunner
                             // throw, which the catch reports as a read error and the rest of that
                             // file is skipped.
                             if (cfgMatch.Success
-                                && cfgMatch.Groups[2].Value == ueSsR
+                                && cfgMatch.Groups[2].Value == ueHost
                                 )  // HOST_NAME_MATCHH
                             {
-                                ueHash.Add(ueSsR, cfgMatch.Groups[8].Value + "," + cfgMatch.Groups[9].Value);
+                                ueHash.Add(ueHost, cfgMatch.Groups[8].Value + "," + cfgMatch.Groups[9].Value);
                             }
                         }
                         // Close is not reached when an exception is thrown, so the catch closes the
@@ -449,7 +449,7 @@ namespace iRunner
             #region variables
             Match filter;
             string r2 = "";
-            string r1 = "";
+            string ftp_folder = "";
             string ftp_target = log_server_ftp_dest_folder;
             #endregion variables
 
@@ -466,9 +466,9 @@ namespace iRunner
             }
 
 
-            r1 = ftp_target + folder;
+            ftp_folder = ftp_target + folder;
 
-            ftpCreateDir(r1, log_server_ftp_host, log_server_ftp_login, log_server_ftp_password);
+            ftpCreateDir(ftp_folder, log_server_ftp_host, log_server_ftp_login, log_server_ftp_password);
 
             string[] files = System.IO.Directory.GetFiles(ipr_logs_dir + folder);
 
@@ -479,7 +479,7 @@ namespace iRunner
                 filter = Regex.Match(f, "tcTrace");
                 if (!filter.Success)
                 {
-                    ftpUpload(f, r1, log_server_ftp_host, log_server_ftp_login, log_server_ftp_password);
+                    ftpUpload(f, ftp_folder, log_server_ftp_host, log_server_ftp_login, log_server_ftp_password);
                 }
             }
             #endregion

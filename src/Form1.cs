@@ -449,8 +449,8 @@ namespace iRunner
                 plug_session_ue_ip_list = new string[plugSessionCounter];
 
                 int k = 0;
-                int row = 10;
-                int col = 10;
+                int left = 10;
+                int top = 10;
                 int increment = 0;
                 while (k < plugSessionCounter)
                 {
@@ -568,8 +568,8 @@ namespace iRunner
 
                     // Windows are spread across 1200 pixels divided by the session count; with 4
                     // sessions the x offsets are 10, 310, 610 and 910. The second term is always
-                    // col, since 0 divided by the count is 0.
-                    session_list[k].SetDesktopLocation(row + increment * 1200 / plugSessionCounter, col + 0 / plugSessionCounter);
+                    // top, since 0 divided by the count is 0.
+                    session_list[k].SetDesktopLocation(left + increment * 1200 / plugSessionCounter, top + 0 / plugSessionCounter);
 
                     // When the main form is 530 pixels wide or less, the plugin windows open
                     // minimized.
@@ -590,8 +590,8 @@ namespace iRunner
                     if (k == 16)
                     {
                         increment = 0;
-                        row = 800;
-                        col = 50;
+                        left = 800;
+                        top = 50;
                     }
                 }
             }
