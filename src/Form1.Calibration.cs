@@ -34,7 +34,6 @@ namespace iRunner
 
 
             string loginText = ">";
-            String controlC = "\x0003";
             // The flag is set before connecting and cleared on every exit path, so others can see
             // that a logging thread exists for this host.
             log_service_thread[index] = true;
@@ -44,7 +43,7 @@ namespace iRunner
 
             try
             {
-                tn = new Terminal(host, 23, (int.Parse(log_service_terminal_timeout[index])), 80, 40);
+                tn = new Terminal(host, 23, int.Parse(log_service_terminal_timeout[index]), 80, 40);
                 tn.Connect();
                 this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Connected..." + CRLF); }));
                 // wait for the login prompt and enter the login id
@@ -132,7 +131,7 @@ namespace iRunner
                         this.Invoke((MethodInvoker)(() => { WinWSTextBox.Paste("Logging request detected " + (DateTime.Now.ToString("dd_MM_yyyy HH:mm:ss")) + CRLF); }));
                     // The delay is given in seconds, so "Delay:5" waits 5000 ms before the capture
                     // starts.
-                    Thread.Sleep((int.Parse(logging_delay)) * 1000);
+                    Thread.Sleep(int.Parse(logging_delay) * 1000);
                     // The trace name is rebuilt for each capture from the current test case and
                     // attenuation, so every step gets its own file under the run folder.
                     logging_command = script + " " + core + " " + logging_dir + "\\" + logFolder + "\\" + testCaseName + "_" + testCaseTitle + "_" + atten_string + " " + logging_duration;
@@ -360,11 +359,11 @@ namespace iRunner
             text = tn.VirtualScreen.Hardcopy().TrimEnd();
             tn.VirtualScreen.CleanScreen();
             // The banner lines are kept as the reference, so they are not logged as results.
-            string[] initial_splitter = (text).Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] initial_splitter = text.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
             try { 
                 while (!calibrationScriptEnded)
                     {
-                        string[] splitted =  (text).Split(new string[] { "\n" },StringSplitOptions.RemoveEmptyEntries);
+                        string[] splitted =  text.Split(new string[] { "\n" },StringSplitOptions.RemoveEmptyEntries);
                         MethodInvoker methodInvokerDelegate = null;
                         for (int i = 0;i< splitted.Length;i++)
                         {
@@ -392,7 +391,6 @@ namespace iRunner
                             }
                         }
 
-                        initial_splitter = null;
                         initial_splitter = splitted;
                         // A carriage return forces a screen update, so WaitForChangedScreen does
                         // not block when iperf is quiet.
@@ -413,7 +411,7 @@ namespace iRunner
 
             // The last screen read before the end flag was set is written out in full. Blank lines
             // go to the log but not to the pane.
-            string[] splitter = (text).Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] splitter = text.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
             MethodInvoker methodInvokerDelegate1 = null;
             for (int i = 0; i < splitter.Length; i++)
             {
@@ -446,12 +444,12 @@ namespace iRunner
             tn.WaitForString(iperfText);
             text = tn.VirtualScreen.Hardcopy().TrimEnd();
             tn.VirtualScreen.CleanScreen();
-            string[] initial_splitter = (text).Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] initial_splitter = text.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
             try
             {
                 while (!calibrationScriptEnded)
                 {
-                    string[] splitted = (text).Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] splitted = text.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
                     MethodInvoker methodInvokerDelegate = null;
                     for (int i = 0; i < splitted.Length; i++)
                     {
@@ -481,7 +479,7 @@ namespace iRunner
                 return;
             }
 
-            string[] splitter = (text).Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] splitter = text.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
             MethodInvoker methodInvokerDelegate1 = null;
             for (int i = 0; i < splitter.Length; i++)
             {

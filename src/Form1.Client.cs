@@ -18,7 +18,7 @@ namespace iRunner
                    ws_password = log_service_host_password[index],
                    ws_cmd_end  = CTRLC,
                    ws_logging_dir = log_service_dir[index],
-                   ws_cmd      = @log_service_script[index],
+                   ws_cmd      = log_service_script[index],
                    telnet_prompt = ">";
 
             Terminal tn = null;
@@ -207,9 +207,7 @@ namespace iRunner
                   logging_host = log_service_host[index],
                   logging_login = log_service_host_login[index],
                   logging_password = log_service_host_password[index],
-                  logging_cmd_term = "",
                   logging_prompt = @">",
-                  logger_term = CTRLC,
                   logging_dir = log_service_dir[index],
 
                   logging_script_file = log_service_script[index];
@@ -999,7 +997,7 @@ namespace iRunner
                             }
                     }
                 }
-                catch(Exception ex)
+                catch(Exception)
                 {
                     MethodInvoker miError = null;
                     if (miError == null)

@@ -66,7 +66,6 @@ namespace iRunner
         public Terminal uTelnet(string tdir,string thost, string tlogin, string tpassw)
         {
         	   string prompt=">";
-		  		string myCntrl="\x03";
 				Terminal tn;
 			// The password is masked in the log line; only host, login and directory are shown.
 			t5Print(CRLF + "Telnet WS_PC:" + thost + ":" + tlogin + ":" + "****" + ":" + tdir);
@@ -125,7 +124,7 @@ namespace iRunner
 
             // The port list is comma separated. Empty items are dropped and the rest are
             // upper-cased and trimmed, so " 1, 2,,3" becomes ["1","2","3"].
-            string[] atten_ports_arr = afx_att_ports_list.ToUpper().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries); ;
+            string[] atten_ports_arr = afx_att_ports_list.ToUpper().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < atten_ports_arr.Length; i++)
             {
                 atten_ports_arr[i] = atten_ports_arr[i].Trim();
@@ -252,7 +251,7 @@ namespace iRunner
             {
                 for (double x = att_start; x <= att_stop && !atten_script_ended; x = Math.Round(x + att_step, 10))
                 {
-                    String myatten = (x).ToString();
+                    String myatten = x.ToString();
                     this.Invoke((MethodInvoker)delegate { progressCalc((int)att_start, (int)att_stop, (int)x); });
                     this.Invoke(new MethodInvoker(
                         delegate()
@@ -283,7 +282,7 @@ namespace iRunner
             {
                 for (double x = att_start; x >= att_stop && !atten_script_ended; x = Math.Round(x - att_step, 10))
                 {
-                    String myatten = (x).ToString();
+                    String myatten = x.ToString();
                     this.Invoke((MethodInvoker)delegate { progressCalc((int)att_start, (int)att_stop, (int)x); });
                     this.Invoke(new MethodInvoker(
                         delegate()
@@ -571,8 +570,6 @@ namespace iRunner
         public void PS_SET()
         {
 
-            Hashtable myHash;
-
             this.Invoke(new MethodInvoker(
                 delegate()
                 {
@@ -632,12 +629,12 @@ namespace iRunner
                     tn2.WaitForString("password");
                     tn2.SendResponse((string)myHash["Passw:"], true);
                     tn2.WaitForRegEx("NPS>");
-                    tn2.SendResponse(setCom + (string)myHash["Switch:"], true);
+                    tn2.SendResponse(setCom + myHash["Switch:"], true);
 
                     this.Invoke(new MethodInvoker(
                     delegate()
                     {
-                        textBox5.Paste(" Port =" + (string)myHash["Switch:"] + " ");
+                        textBox5.Paste(" Port =" + myHash["Switch:"] + " ");
                     }));
 
                     tn2.WaitForRegEx("Y/N");
@@ -668,7 +665,7 @@ namespace iRunner
             catch
             {
                 if (tn2 != null) tn2.Close();
-                MessageBox.Show((string)myHash["Name:"] + ">PS LOGIN FAILS");
+                MessageBox.Show(myHash["Name:"] + ">PS LOGIN FAILS");
             }
         }
 

@@ -336,9 +336,6 @@ namespace iRunner
 
             string host = ue_control_host;
 
-            // ETX (Ctrl+C) interrupts the modem command that is running on the remote console.
-            string Ctrl_C = "\u0003";
-
             Invoke((MethodInvoker)delegate
             {
                 
@@ -378,8 +375,6 @@ namespace iRunner
             });
             tn.VirtualScreen.CleanScreen();
 
-            bool state = false;
-
             // The modem itself is started elsewhere. This loop only follows iperf_ready_c: a
             // rising edge is reported as start, and a falling edge sends Ctrl+C to stop the modem.
             tn.SendResponse("\r", false);
@@ -408,7 +403,7 @@ namespace iRunner
 
                 // Ctrl+C is also sent when the loop leaves because atten_script_ended became true,
                 // so the modem is stopped before the thread exits.
-                tn.SendResponse(Ctrl_C, true);
+                tn.SendResponse(CTRLC, true);
                 tn.WaitForString(Prompt);
                 Invoke((MethodInvoker)delegate
                 {

@@ -730,7 +730,7 @@ namespace iRunner
                     {
                         if (item.GetNodeCount(false) == 0)
                         {                     
-                            scriptList.Items.Add(item.FullPath, item.Text.ToString(), null);
+                            scriptList.Items.Add(item.FullPath, item.Text, null);
                             scriptList.Items[scriptList.Items.Count - 1].SubItems.Add("ok");
                         }
                     }

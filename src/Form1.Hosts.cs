@@ -675,9 +675,6 @@ namespace iRunner
 			if (iperfServerLog != null) iperfServerLog.Close(); //Close Instrumentation logging file (to be open again on the next run.
 			if (data_iperf_log)
 			{
-				int peak = 0;
-				int mcs = 0;
-				int counter = 0;
 				double start;
 				double stop;
 				double step;
@@ -707,9 +704,6 @@ namespace iRunner
 					stop = Convert.ToInt16(atten_stop);
 					step = Convert.ToInt16(atten_step);
 				}
-				if (counter == 0)
-					counter++;
-
 				// The manifest is opened in append mode before the calculation, so results from
 				// earlier runs in the same folder are kept.
 				wlog = File.AppendText(tcFolder + "Manifest.txt");

@@ -61,7 +61,7 @@ namespace iRunner
 			
 			// -i1 asks for a report every second and -fm asks for results in megabits. The
 			// interval regexes below depend on these per-second lines ending in "sec".
-			iperf_string = @data_client_string + " " + isEP + " -i1 -fm"+ data_protocol + data_packet_length + adjusted_rate_str +" -t" + data_duration +" "+data_client_string_append;
+			iperf_string = data_client_string + " " + isEP + " -i1 -fm"+ data_protocol + data_packet_length + adjusted_rate_str +" -t" + data_duration +" "+data_client_string_append;
 				
 			this.Invoke((MethodInvoker)delegate	{
 				this.button1.Text = "Stop";

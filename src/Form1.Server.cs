@@ -166,7 +166,6 @@ namespace iRunner
 
                 for (int i = 0; i < session_list.Length; i++)
                 {
-                    data_direction_temp = "";
                     if (plug_session_ue_direction_list[i] == "dl")
                         data_direction_temp = "\tDL-";
                     else
@@ -268,16 +267,14 @@ namespace iRunner
                             }
 
                             String strDl, strUl;
-                            strDl = "";
-                            strUl = "";
                             strDl = Convert.ToString(dl_total);
 
-                            m = Regex.Match(Convert.ToString(strDl), "(\\d+\\.\\d\\d)");
+                            m = Regex.Match(strDl, "(\\d+\\.\\d\\d)");
                             if (m.Success) strDl = m.Groups[1].Value;
 
                             strUl = Convert.ToString(ul_total);
 
-                            m = Regex.Match(Convert.ToString(strUl), "(\\d+\\.\\d\\d)");
+                            m = Regex.Match(strUl, "(\\d+\\.\\d\\d)");
                             if (m.Success) strUl = m.Groups[1].Value;
 
                             wlog.Write(Atten + "\t" + strDl + "\t" + strUl + "\t" + finalRate + "\t" + Convert.ToString(quantity));
@@ -362,16 +359,14 @@ namespace iRunner
                             }
 
                             String strDl, strUl;
-                            strDl = "";
-                            strUl = "";
                             strDl = Convert.ToString(dl_total);
 
-                            m = Regex.Match(Convert.ToString(strDl), "(\\d+\\.\\d\\d)");
+                            m = Regex.Match(strDl, "(\\d+\\.\\d\\d)");
                             if (m.Success) strDl = m.Groups[1].Value;
 
                             strUl = Convert.ToString(ul_total);
 
-                            m = Regex.Match(Convert.ToString(strUl), "(\\d+\\.\\d\\d)");
+                            m = Regex.Match(strUl, "(\\d+\\.\\d\\d)");
                             if (m.Success) strUl = m.Groups[1].Value;
 
                             wlog.Write(Atten + "\t" + strDl + "\t" + strUl + "\t" + finalRate + "\t" + Convert.ToString(quantity));                           

@@ -448,7 +448,6 @@ namespace iRunner
         {
             #region variables
             Match filter;
-            string r2 = "";
             string ftp_folder = "";
             string ftp_target = log_server_ftp_dest_folder;
             #endregion variables
@@ -490,8 +489,6 @@ namespace iRunner
         private void logUpload_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             Match result;
-            string r1 = "";
-            string r2 = "";
             Tools.HideDropDown();
             this.Refresh();
 
@@ -811,7 +808,6 @@ namespace iRunner
                         result = Regex.Match(testLine, @"&(\S+)=(\S+)");
                         if (result.Success)
                         {
-                            string[] row = { result.Groups[1].Value, result.Groups[2].Value };
                             pList.Items.Add(result.Groups[1].Value);
                             pList.Items[pList.Items.Count - 1].SubItems.Add(result.Groups[2].Value);
                         }

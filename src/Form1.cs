@@ -76,7 +76,7 @@ namespace iRunner
         private string testCase;
         private string term_client_timeout;
         private string term_server_timeout;
-        private string CTRLC = Convert.ToChar(Convert.ToInt32("3")).ToString();
+        private string CTRLC = "\u0003";
         private string CRLF = Environment.NewLine;
 
         // Loop Count vars
@@ -337,7 +337,6 @@ namespace iRunner
         public void readTestCase(string local_config_file)
         {
             testCase = local_config_file;
-            string line = "";
 
             plugSessionCounter = 0;
             winHostStack.Clear();
@@ -781,7 +780,7 @@ namespace iRunner
             catch (System.Exception e)
             {
                 if (SR != null) SR.Close();
-                MessageBox.Show("Error: readIPRConfig()" + e.Message.ToString());
+                MessageBox.Show("Error: readIPRConfig()" + e.Message);
             }
         }
 
@@ -819,7 +818,7 @@ namespace iRunner
             }
             catch (System.Exception e)
             {
-                MessageBox.Show("Error: populatePSHash()" + e.Message.ToString());
+                MessageBox.Show("Error: populatePSHash()" + e.Message);
             }
         }
 
@@ -854,7 +853,7 @@ namespace iRunner
             }
             catch (System.Exception e)
             {
-                MessageBox.Show("Error: populateFtpServer()" + e.Message.ToString());
+                MessageBox.Show("Error: populateFtpServer()" + e.Message);
             }
         }
 
@@ -881,7 +880,6 @@ namespace iRunner
                     if (m.Success)
                     {
                         // variables
-                        string[] tagsRow = new string[] { m.Groups[1].Value, m.Groups[2].Value };
                         pList.Items.Add(m.Groups[1].Value);
                         pList.Items[pList.Items.Count - 1].SubItems.Add(m.Groups[2].Value);
                     }
@@ -890,7 +888,7 @@ namespace iRunner
             }
             catch (System.Exception e)
             {
-                MessageBox.Show("Error: read_tc_config()" + e.Message.ToString());
+                MessageBox.Show("Error: read_tc_config()" + e.Message);
             }
         }
     }
