@@ -22,7 +22,6 @@ namespace iRunner
                    telnet_prompt = ">";
 
             Terminal tn = null;
-            MethodInvoker miFocus = null, miPassword = null, miError = null, miShark = null;
 
             Match matches;
 
@@ -44,20 +43,16 @@ namespace iRunner
                     WinWSTextBox.Paste("Connected..." + CRLF);
                 }));
                 tn.WaitForString("login:");
-                if (miFocus == null)
-                    miFocus = delegate()
-                    {
-                    };
-                this.Invoke(miFocus);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                }));
                 tn.VirtualScreen.CleanScreen();
                 tn.SendResponse(ws_login, true);
 
                 tn.WaitForString("password:");
-                if (miPassword == null)
-                    miPassword = delegate()
-                    {
-                    };
-                this.Invoke(miPassword);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                }));
                 tn.SendResponse(ws_password, true);
 
                 // A null result means the prompt did not appear within the terminal timeout, which
@@ -65,13 +60,11 @@ namespace iRunner
                 // well.
                 if (tn.WaitForString(telnet_prompt) == null)
                 {
-                    if (miError == null)
-                        miError = delegate()
-                        {
-                            WinWSTextBox.Paste(CRLF + "TSHARK_PC TELNET LOGIN ERROR *******");
-                            WinWSTextBox.Paste(CRLF + "TSHARK THREAD EXIT");
-                        };
-                    this.Invoke(miError);
+                    this.Invoke(new MethodInvoker(delegate()
+                    {
+                        WinWSTextBox.Paste(CRLF + "TSHARK_PC TELNET LOGIN ERROR *******");
+                        WinWSTextBox.Paste(CRLF + "TSHARK THREAD EXIT");
+                    }));
 
                     tn.Close();
                     atten_script_ended = true;
@@ -79,22 +72,18 @@ namespace iRunner
                     return;
                 }
 
-                if (miShark == null)
-                    miShark = delegate()
-                    {
-                    };
-                this.Invoke(miShark);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                }));
                 tn.VirtualScreen.CleanScreen();
             }
             catch
             {
-                if (miError == null)
-                    miError = delegate()
-                    {
-                        WinWSTextBox.Paste(CRLF + "TSHARK_PC TELNET LOGIN ERROR *******");
-                        WinWSTextBox.Paste(CRLF + "TSHARK THREAD EXIT");
-                    };
-                this.Invoke(miError);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                    WinWSTextBox.Paste(CRLF + "TSHARK_PC TELNET LOGIN ERROR *******");
+                    WinWSTextBox.Paste(CRLF + "TSHARK THREAD EXIT");
+                }));
 
                 if (tn != null) tn.Close();
                 atten_script_ended = true;
@@ -212,11 +201,6 @@ namespace iRunner
 
                   logging_script_file = log_service_script[index];
 
-            MethodInvoker miFocus = null,
-                miError = null,
-                miBasics = null,
-                miMkdir = null;
-
             string f = "";
             Terminal tn = null;
             Match matches;
@@ -239,31 +223,25 @@ namespace iRunner
                     WinWSTextBox.Paste("Connected..." + CRLF);
                 }));
                 tn.WaitForString("login:");
-                if (miFocus == null)
-                    miFocus = delegate()
-                    {
-                    };
-                this.Invoke(miFocus);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                }));
                 tn.VirtualScreen.CleanScreen();
                 tn.SendResponse(logging_login, true);
 
                 tn.WaitForString("password:");
-                if (miBasics == null)
-                    miBasics = delegate()
-                    {
-                    };
-                this.Invoke(miBasics);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                }));
                 tn.SendResponse(logging_password, true);
 
                 if (tn.WaitForString(logging_prompt) == null)
                 {
-                    if (miError == null)
-                        miError = delegate()
-                        {
-                            WinWSTextBox.Paste(CRLF + "ENB Loggin TELNET LOGIN ERROR *******");
-                            WinWSTextBox.Paste(CRLF + "ENB Logging THREAD EXIT");
-                        };
-                    this.Invoke(miError);
+                    this.Invoke(new MethodInvoker(delegate()
+                    {
+                        WinWSTextBox.Paste(CRLF + "ENB Loggin TELNET LOGIN ERROR *******");
+                        WinWSTextBox.Paste(CRLF + "ENB Logging THREAD EXIT");
+                    }));
 
                     tn.Close();
                     atten_script_ended = true;
@@ -271,22 +249,18 @@ namespace iRunner
                     return;
                 }
 
-                if (miMkdir == null)
-                    miMkdir = delegate()
-                    {
-                    };
-                this.Invoke(miMkdir);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                }));
                 tn.VirtualScreen.CleanScreen();
             }
             catch
             {
-                if (miError == null)
-                    miError = delegate()
-                    {
-                        WinWSTextBox.Paste(CRLF + "ENB Logging TELNET LOGIN ERROR *******");
-                        WinWSTextBox.Paste(CRLF + "ENB Logging THREAD EXIT");
-                    };
-                this.Invoke(miError);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                    WinWSTextBox.Paste(CRLF + "ENB Logging TELNET LOGIN ERROR *******");
+                    WinWSTextBox.Paste(CRLF + "ENB Logging THREAD EXIT");
+                }));
                 if (tn != null) tn.Close();
                 atten_script_ended = true;
                 log_service_thread[index] = false;
@@ -392,13 +366,10 @@ namespace iRunner
 
             bool store_telnet_status = false;
 
-            MethodInvoker miNull = null;
 
 
             if (data_client_host_type == "Win")
             {
-                MethodInvoker m1 = null;
-                MethodInvoker m2 = null;
                 bool waitForOpenSlot;
                 waitForOpenSlot = true;
 
@@ -438,8 +409,7 @@ namespace iRunner
 
 
                     tn.Connect();
-                    if (m1 == null) m1 = delegate() { ClientTextBox.Paste("Connected..." + CRLF); };
-                    this.Invoke(m1);
+                    this.Invoke(new MethodInvoker(delegate() { ClientTextBox.Paste("Connected..." + CRLF); }));
                     store_telnet_status = telnet_Client(tn);
 
                     // The slot is returned once login is finished, whether it succeeded or not.
@@ -454,11 +424,10 @@ namespace iRunner
                 {
                     // A failure anywhere in slot handling, connect or login ends the run for every
                     // thread through atten_script_ended.
-                    if (m2 == null) m2 = delegate()
+                    this.Invoke(new MethodInvoker(delegate()
                     {
                         ClientTextBox.Paste(CRLF + "EXCEPTION: Telnet Sync Error: univClient()");
-                    };
-                    this.Invoke(m2);
+                    }));
                     // A slot taken above is given back, as after a login.
                     if (!waitForOpenSlot) giveBackHostSlot(host);
                     atten_script_ended = true;
@@ -469,21 +438,18 @@ namespace iRunner
             else
             {
                 tn.Connect();
-                if (miNull == null) miNull = delegate() { ClientTextBox.Paste("Connected..." + CRLF); };
-                this.Invoke(miNull);
+                this.Invoke(new MethodInvoker(delegate() { ClientTextBox.Paste("Connected..." + CRLF); }));
                 store_telnet_status = telnet_Client(tn);
             }
 
-            MethodInvoker miUePlugin = null;
             //if UE Plugin is on, wait for UE telnet setup complete
             if (plug_session_on && plugSessionCounter > 0)
             {
                 //checking left telnet thread of UE
-                if (miUePlugin == null) miUePlugin = delegate()
+                this.Invoke(new MethodInvoker(delegate()
                 {
                     ClientTextBox.Paste(CRLF + "Check PLUGIN Telnet status"+CRLF);
-                };
-                this.Invoke(miUePlugin);
+                }));
 
                 bool telnet_ready = false;
                 // The non-short-circuit & is harmless here. The loop waits until every plugin
@@ -532,15 +498,13 @@ namespace iRunner
 
             while (srThreadRunning || ctrlThreadRunning) Thread.Sleep(200);
 
-            MethodInvoker miUePluginExt = null;
             //if UE Plugin is on, wait for the UE plugin threads to exit
             if (plug_session_on && plugSessionCounter > 0)
             {
-                if (miUePluginExt == null) miUePluginExt = delegate()
+                this.Invoke(new MethodInvoker(delegate()
                 {
                     ClientTextBox.Paste(CRLF + "WAIT FOR PLUGINS TO EXIT");
-                };
-                this.Invoke(miUePluginExt);
+                }));
 
                 bool telnet_exit_test = true;
                 // Unlike the readiness wait, this loop does not check atten_script_ended. It
@@ -556,12 +520,10 @@ namespace iRunner
                     }
                 }
 
-                MethodInvoker miUePluginExtEnd = null;
-                if (miUePluginExtEnd == null) miUePluginExtEnd = delegate()
+                this.Invoke(new MethodInvoker(delegate()
                 {
                     ClientTextBox.Paste(CRLF + "PLUGINS ENDS");
-                };
-                this.Invoke(miUePluginExtEnd);
+                }));
             }
 
 
@@ -569,13 +531,10 @@ namespace iRunner
 
             if (loggingCounter > 0)
             {
-                MethodInvoker miLoggingExt = null;
-
-                if (miLoggingExt == null) miLoggingExt = delegate()
+                this.Invoke(new MethodInvoker(delegate()
                 {
                     ClientTextBox.Paste(CRLF + "WAIT FOR LOGGING TO EXIT");
-                };
-                this.Invoke(miLoggingExt);
+                }));
 
 
                 bool log_exit_test = true;
@@ -592,40 +551,34 @@ namespace iRunner
                     } 
                 }
 
-                MethodInvoker miLoggingExtEnd = null;
-                if (miLoggingExtEnd == null) miLoggingExtEnd = delegate()
+                this.Invoke(new MethodInvoker(delegate()
                 {
                     ClientTextBox.Paste(CRLF + "LOGGING ENDS");
-                };
-                this.Invoke(miLoggingExtEnd);
+                }));
             }
 
             // script_end_timeout is in seconds.
             Thread.Sleep(script_end_timeout * 1000);
 
-            MethodInvoker miExit = null;
             // The form may already be closing at this point, so Invoke can throw. That case is
             // reported, and the script is ended instead of closing the terminal.
             try
             {
             //Program Exit can cause the thread to error
-                if (miExit == null)
-                    miExit = delegate()
-                    {
-                        button1.Text = "Wait";
-                        button1.Enabled = true;
- 
-                        if (iperfClientLog != null) iperfClientLog.Close();
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                    button1.Text = "Wait";
+                    button1.Enabled = true;
 
-                        ClientTextBox.Paste(CRLF + "CLIENT THREAD EXIT" + CRLF);
-                        // The button is re-enabled first so that PerformClick takes effect.
-                        button1.PerformClick();
-                    };
-                this.Invoke(miExit);
+                    if (iperfClientLog != null) iperfClientLog.Close();
+
+                    ClientTextBox.Paste(CRLF + "CLIENT THREAD EXIT" + CRLF);
+                    // The button is re-enabled first so that PerformClick takes effect.
+                    button1.PerformClick();
+                }));
             }
             catch (Exception e)
             {
-
                 this.Invoke(new MethodInvoker(delegate
                 {
                     ClientTextBox.Paste(CRLF + "EXCEPTION 789877: Telnet Sync Error = " + e.ToString());
@@ -663,42 +616,32 @@ namespace iRunner
             try
             {
                 tn.WaitForString("login:");
-                MethodInvoker miNull = null;
-                if (miNull == null) miNull = delegate() { ClientTextBox.Focus(); };
-                this.Invoke(miNull);
+                this.Invoke(new MethodInvoker(delegate() { ClientTextBox.Focus(); }));
                 tn.VirtualScreen.CleanScreen();
                 tn.SendResponse(client_login, true);
 
                 // The regex accepts both "Password:" and "password:" prompts.
                 tn.WaitForRegEx("[Pp]assword:");
-                if (miNull == null) miNull = delegate() { ClientTextBox.Focus(); };
-                this.Invoke(miNull);
+                this.Invoke(new MethodInvoker(delegate() { ClientTextBox.Focus(); }));
                 tn.SendResponse(client_password, true);
 
 
                 if (tn.WaitForString(client_command_prompt) == null)
                 {
-                    MethodInvoker miLoginError = null;
-
-                    if (miLoginError == null)
-                        miLoginError = delegate()
-                        {
-                            ClientTextBox.Paste(CRLF + "CLIENT TELNET LOGIN ERROR *******");
-                        };
-                    this.Invoke(miLoginError);
+                    this.Invoke(new MethodInvoker(delegate()
+                    {
+                        ClientTextBox.Paste(CRLF + "CLIENT TELNET LOGIN ERROR *******");
+                    }));
                     atten_script_ended = true;
                     return false;
                 }
 
-                if (miNull == null) miNull = delegate() { ClientTextBox.Focus(); };
-                this.Invoke(miNull);
+                this.Invoke(new MethodInvoker(delegate() { ClientTextBox.Focus(); }));
                 tn.VirtualScreen.CleanScreen();
             }
             catch
             {
-                MethodInvoker miLoginError = null;
-                if (miLoginError == null) miLoginError = delegate() { ClientTextBox.Paste(CRLF + "CLIENT TELNET LOGIN ERROR *******"); };
-                this.Invoke(miLoginError);
+                this.Invoke(new MethodInvoker(delegate() { ClientTextBox.Paste(CRLF + "CLIENT TELNET LOGIN ERROR *******"); }));
                 atten_script_ended = true;
                 return false;
             }
@@ -708,13 +651,10 @@ namespace iRunner
             // entries for the same host get it only when their address is still empty.
             if (data_direction == "ul")
             {
-                MethodInvoker miGetIp = null;
-
-                if (miGetIp == null) miGetIp = delegate()
+                this.Invoke(new MethodInvoker(delegate()
                 {
                     ClientTextBox.Paste(CRLF + "Get UE_IP Start");
-                };
-                this.Invoke(miGetIp);
+                }));
 
                 switch (data_client_host_type)
                 {
@@ -746,13 +686,10 @@ namespace iRunner
                         break;
                 }
 
-                MethodInvoker miUeIp = null;
-                if (miUeIp == null)
-                    miUeIp = delegate()
-                    {
-                        ClientTextBox.Paste(CRLF + "UE_IP:" + data_ue_endpoint_ip);
-                    };
-                this.Invoke(miUeIp);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                    ClientTextBox.Paste(CRLF + "UE_IP:" + data_ue_endpoint_ip);
+                }));
 
             }
 
@@ -816,13 +753,10 @@ namespace iRunner
                                              " " + data_client_string_append;
 
  
-                MethodInvoker miIperfCmd = null;
-                if (miIperfCmd == null)
-                    miIperfCmd = delegate()
-                    {
-                        ClientTextBox.Paste(CRLF + iperf_string);
-                    };
-                this.Invoke(miIperfCmd);
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                    ClientTextBox.Paste(CRLF + iperf_string);
+                }));
 
                 //Plugin session will setup RF and create timing flags device
 
@@ -881,8 +815,7 @@ namespace iRunner
 
                 tn.VirtualScreen.CleanScreen();
 
-                MethodInvoker miTimerCut = null;
-                if (miTimerCut == null) miTimerCut = delegate()
+                this.Invoke(new MethodInvoker(delegate()
                 {
                     // The watchdog allows the test duration plus 10 s. For example, data_duration
                     // "60" gives an interval of 70000 ms. The timer is restarted so the count
@@ -891,8 +824,7 @@ namespace iRunner
                     timer1.Stop();
                     client_timer_watchdog = false;
                     timer1.Start();
-                };
-                this.Invoke(miTimerCut);
+                }));
 
                 try
                 {
@@ -999,13 +931,10 @@ namespace iRunner
                 }
                 catch(Exception)
                 {
-                    MethodInvoker miError = null;
-                    if (miError == null)
-                        miError = delegate()
-                        {
-                            ClientTextBox.Paste(CRLF + "client_log_string = " + client_log_string);
-                        };
-                        this.Invoke(miError);
+                    this.Invoke(new MethodInvoker(delegate()
+                    {
+                        ClientTextBox.Paste(CRLF + "client_log_string = " + client_log_string);
+                    }));
 
                         atten_script_ended = true;
                         return;

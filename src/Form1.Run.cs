@@ -511,10 +511,6 @@ namespace iRunner
 		/// </summary>
 		public void Preset()
 		{
-			MethodInvoker invokerFn = null;
-			MethodInvoker secondCheckFn = null;
-			MethodInvoker notAttachedFn = null;
-
 			// Invoke ()) not directly modifiable from non creating threads - wrapper delegate needed
 
 			this.Invoke((MethodInvoker)delegate	{
@@ -532,9 +528,8 @@ namespace iRunner
 				t1.Join();
 				t2.Join();
 
-                if (invokerFn == null) invokerFn = delegate {
-						textBox5.Paste(CRLF+"FIRST UE_CHECK DONE");} ;
-			    this.Invoke(invokerFn);
+                this.Invoke((MethodInvoker)delegate {
+						textBox5.Paste(CRLF+"FIRST UE_CHECK DONE");} );
 
 				if ((!ue_Ready) || (!uepl_Ready))
 				{
@@ -547,17 +542,15 @@ namespace iRunner
 					tt2.Start();
 					tt1.Join();
 					tt2.Join();
-                    if (secondCheckFn == null) secondCheckFn = delegate {
-                        textBox5.Paste(CRLF + "SECOND UE_CHECK DONE");} ;
-					this.Invoke(secondCheckFn);
+                    this.Invoke((MethodInvoker)delegate {
+                        textBox5.Paste(CRLF + "SECOND UE_CHECK DONE");} );
 					// If the second check also fails, the run is marked failed and ended.
 					// preset_Complete is still set, so startWinClient stops waiting.
 					if ((!ue_Ready) || (!uepl_Ready))
 					{
 						atten_script_ended = true;
-                        if (notAttachedFn == null) notAttachedFn = delegate {
-                            textBox5.Paste(CRLF + "UE NOT ATTACHED !!!");} ;
-						this.Invoke(notAttachedFn);
+                        this.Invoke((MethodInvoker)delegate {
+                            textBox5.Paste(CRLF + "UE NOT ATTACHED !!!");} );
                         setError();
                         preset_Complete = true;
                         return;
@@ -581,8 +574,6 @@ namespace iRunner
 		// atten control methods
 		public void telnetJFW ()
 		{
-			MethodInvoker prnFn = null;
-
 
 			// Convert.ToInt16 throws for values outside -32768..32767 or for non-numeric text.
 			// That exception is not caught in this thread.
@@ -645,10 +636,9 @@ namespace iRunner
 				JFWTextBox.Paste(CRLF+"HandShake Completed");
 				});
 
-                if (prnFn == null) prnFn = delegate {
+                this.Invoke((MethodInvoker)delegate {
 					this.textBox5.Paste (CRLF + "---------- Read Attenuators ----------");
-				};
-				this.Invoke(prnFn);
+				});
 
 				jfw.VirtualScreen.CleanScreen();
 			}
